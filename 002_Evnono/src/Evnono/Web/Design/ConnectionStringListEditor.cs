@@ -1,0 +1,86 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using System.Drawing.Design;
+using System.Web.UI.Design;
+using System.Configuration;
+using Microsoft.AnalysisServices.AdomdClient;
+
+namespace Evnono.Web.Design
+{
+    internal class ConnectionStringListEditor : System.Drawing.Design.UITypeEditor
+    {
+
+        private System.Windows.Forms.Design.IWindowsFormsEditorService _editorService;
+
+        public override System.Drawing.Design.UITypeEditorEditStyle GetEditStyle(System.ComponentModel.ITypeDescriptorContext context)
+        {
+            if ((context != null) && (context.Instance != null))
+            {
+                return System.Drawing.Design.UITypeEditorEditStyle.DropDown;
+            }
+
+            return base.GetEditStyle(context);
+        }
+
+        public override object EditValue(System.ComponentModel.ITypeDescriptorContext context, System.IServiceProvider provider, object value)
+        {
+            if ((context != null) && (provider != null))
+            {
+                _editorService = provider.GetService(typeof(System.Windows.Forms.Design.IWindowsFormsEditorService)) as System.Windows.Forms.Design.IWindowsFormsEditorService;
+            }
+
+            if (((_editorService != null)))
+            {
+                try
+                {
+                    ListBox list = new ListBox();
+                    list.Click += new System.EventHandler(List_Click);
+
+                    IWebApplication iwa = (IWebApplication)provider.GetService(typeof(IWebApplication));
+                    if (iwa != null)
+                    {
+                        System.Configuration.Configuration config = iwa.OpenWebConfiguration(true);
+                        if ((config.ConnectionStrings != null) && (config.ConnectionStrings.ConnectionStrings != null))
+                        {
+                            foreach (ConnectionStringSettings css in config.ConnectionStrings.ConnectionStrings)
+                            {
+                                if (css.Name != "LocalSqlServer")
+                                {
+                                    list.Items.Add(css.Name);
+                                }
+                            }
+                        }
+                    }
+
+                    list.SelectedItem = value;
+
+                    _editorService.DropDownControl(list);
+
+                    if (list.SelectedIndex != -1)
+                    {
+                        return list.SelectedItem;
+                    }
+                    else
+                    {
+                        return value;
+                    }
+                }
+                finally
+                {
+                    _editorService = null;
+                }
+            }
+            else
+            {
+                return value;
+            }
+        }
+
+        protected void List_Click(object pSender, System.EventArgs pArgs)
+        {
+            _editorService.CloseDropDown();
+        }
+    }
+} 
