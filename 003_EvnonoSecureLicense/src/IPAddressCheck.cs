@@ -85,9 +85,7 @@ namespace Evnono.SecureLicense
                     xw.WriteStartElement(this._CheckName);
                     for (int i = 0; i < _ValidIPAddresses.Count; i++)
                     {
-                        // The element name written here differs from the "IPAddress" name that
-                        // FromXml reads, so entries written this way are not read back by FromXml.
-                        xw.WriteStartElement("DomainName");
+                        xw.WriteStartElement("IPAddress");
                         xw.WriteAttributeString("value", _ValidIPAddresses[i]);
                         xw.WriteEndElement();
                     }

@@ -191,9 +191,7 @@ namespace Evnono.SecureLicense
 
                         case "IPAddressCheck":
                             IPAddressCheck IPCheck = new IPAddressCheck();
-                            // Reads the children of the first child node, unlike the domain and
-                            // machine cases, which read the check element's children directly.
-                            foreach (XmlNode IPAddressItem in NodeItem.ChildNodes[0].ChildNodes)
+                            foreach (XmlNode IPAddressItem in NodeItem.ChildNodes)
                             {
                                 IPCheck.ValidIPAddresses.Add(IPAddressItem.Attributes["value"].Value);
                             }
