@@ -36,7 +36,7 @@ namespace App.CubeExplorer
 
                 AdomdDataAdapter adapter = null;
 
-                using (AdomdConnection conn = _viewerControl.OlapHelper.GetAdomdConnection())
+                using (AdomdConnection conn = _viewerControl.OlapHelper.OpenConnection())
                 {
                     string commandText = commandTextBuilder.BuildQuery();
                     
@@ -135,7 +135,7 @@ namespace App.CubeExplorer
 
                 System.Xml.XmlReader reader = null;
 
-                using (AdomdConnection conn = this._viewerControl.OlapHelper.GetAdomdConnection())
+                using (AdomdConnection conn = this._viewerControl.OlapHelper.OpenConnection())
                 {
                     string commandText = commandTextBuilder.BuildQuery();
 

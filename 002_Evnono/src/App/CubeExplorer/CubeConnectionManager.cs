@@ -371,7 +371,7 @@ namespace App.CubeExplorer
                     }
  
                     if (preview_filters.Count > 0)
-                        mdx += preview_filters[0].WhereSubsetMDXString(level_unique_name + (levels_count == 1 ? ".ALLMEMBERS" : ".CHILDREN"));
+                        mdx += preview_filters[0].BuildExpression(level_unique_name + (levels_count == 1 ? ".ALLMEMBERS" : ".CHILDREN"));
                     else
                         mdx += levels_count == 1 ? level_unique_name + ".ALLMEMBERS" : level_unique_name + ".CHILDREN";
                     

@@ -408,7 +408,7 @@ namespace App.CubeExplorer
             DataTable dt = new DataTable();
             dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
 
-            using (AdomdConnection adomdConn = _parent.OlapHelper.GetConnection())
+            using (AdomdConnection adomdConn = _parent.OlapHelper.OpenConnection())
             {
                 AdomdCommand cmd = new AdomdCommand(query, adomdConn);
                 CellSet cellSet = cmd.ExecuteCellSet();
@@ -460,7 +460,7 @@ namespace App.CubeExplorer
             DataTable dt = new DataTable();
             dt.Locale = System.Globalization.CultureInfo.InvariantCulture;
 
-            using (AdomdConnection adomdConn = _parent.OlapHelper.GetConnection())
+            using (AdomdConnection adomdConn = _parent.OlapHelper.OpenConnection())
             {
                 string queryString = query;
                 AdomdCommand cmd = new AdomdCommand(queryString, adomdConn);

@@ -2308,7 +2308,7 @@ namespace Evnono.Web
 						selectedCubeID = command[1];
 						QueryBuilder q = new QueryBuilder(this);
 						q.CubeName = selectedCubeID;
-						q.Filters.LoadFilters(command[2]);
+						q.Filters.AddFilter(command[2]);
 						BIViewerPreQueryEventArgs pqe =
 							new BIViewerPreQueryEventArgs(q);
 						this.OnPreQuery(pqe);
