@@ -1,12 +1,15 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Evnono.Example;
 using Evnono.Web;
 using Xunit;
 
 namespace Evnono.Tests
 {
+	/// <summary>The viewer's jobs, each through a page request or callback to ViewerPage in the tests' ASP.NET host.</summary>
 	public class ViewerTests
 	{
 		private static readonly Lazy<Host> Site = new Lazy<Host>(() =>
@@ -17,20 +20,34 @@ namespace Evnono.Tests
 			return Site.Value.Process("GET", "/Viewer.aspx", query, null, null);
 		}
 
-		internal static string Callback(string argument, string query = "")
+		private static Response CallbackResponse(string argument, string query)
 		{
-			string text = Get((query + "&__CALLBACKID=Viewer&__VIEWSTATE=&__CALLBACKPARAM=" + Uri.EscapeDataString(argument)).TrimStart('&')).Text;
-			return text.StartsWith("0|") ? text.Substring(2) : text;
+			return Get((query + "&__CALLBACKID=Viewer&__VIEWSTATE=&__CALLBACKPARAM=" + Uri.EscapeDataString(argument)).TrimStart('&'));
 		}
 
-		internal static string Settings(string columns, string rows, params string[] measures)
+		internal static string Callback(string argument, string query = "")
 		{
-			string xml = "<BIViewerSettings><Cube id=\"[Sales]\" />";
-			if (columns != null) xml += "<Columns showEmpty=\"False\"><Dimension id=\"" + columns + "\" /></Columns>";
-			if (rows != null) xml += "<Rows showEmpty=\"False\"><Dimension id=\"" + rows + "\" /></Rows>";
-			xml += "<Measures>";
-			foreach (string m in measures) xml += "<Measure id=\"" + m + "\" />";
-			return xml + "</Measures></BIViewerSettings>";
+			string text = CallbackResponse(argument, query).Text;
+			Assert.StartsWith("0|", text);
+			return text.Substring(2);
+		}
+
+		private static string Command(string name, string settings, string rest = "")
+		{
+			return name + "~" + Uri.EscapeDataString(settings) + rest;
+		}
+
+		internal const string ProductsByRegion =
+			"<BIViewerSettings><Cube id=\"[Sales]\" /><Columns showEmpty=\"False\"><Dimension id=\"[Region].[Region]\" /></Columns>" +
+			"<Rows showEmpty=\"False\"><Dimension id=\"[Product].[Product]\" /></Rows><Measures><Measure id=\"[Measures].[Amount]\" /></Measures></BIViewerSettings>";
+
+		private const string Products =
+			"<BIViewerSettings><Cube id=\"[Sales]\" /><Rows showEmpty=\"False\"><Dimension id=\"[Product].[Product]\" /></Rows>" +
+			"<Measures><Measure id=\"[Measures].[Amount]\" /></Measures></BIViewerSettings>";
+
+		private static string Cells(string html)
+		{
+			return string.Join(" ", Regex.Matches(html, "class=\"OVTableCell\"[^>]*>([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value));
 		}
 
 		[Fact]
@@ -40,17 +57,184 @@ namespace Evnono.Tests
 		}
 
 		[Fact]
-		public void PageRendersCubeList()
+		public void PageListsTheCubesAndSelectsTheOneInSettings()
 		{
-			string html = Get("").Text; File.WriteAllText("/tmp/page.html", html);
-			Assert.Contains("<option selected=\"true\" value=\"[Sales]\">Sales</option>", html);
+			string html = Get("settings=" + Uri.EscapeDataString(Products)).Text;
+			Assert.Matches("<option selected=\"true\" value=\"\\[Sales\\]\">\\s*Sales\\s*</option>", html);
+			Assert.Contains("id=\"Viewer_Container_Dimension\"", html);
+			Assert.DoesNotContain("trial version", html);
 		}
 
 		[Fact]
-		public void RunXmlQueryRendersPivot()
+		public void ReadOnlyHidesTheBarsAndTrialShowsItsLine()
 		{
-			string html = Callback("RunXmlQuery~" + Uri.EscapeDataString(Settings("[Region].[Region]", "[Product].[Product]", "[Measures].[Amount]")));
-			File.WriteAllText("/tmp/q.html", html); Assert.Contains("OVTable", html);
+			string html = Get("mode=ReadOnly").Text;
+			Assert.Matches("<td style=\"display:none;height:75px;width:100%;\">\\s*<div[^>]*id=\"Viewer_Container_Dimension\"", html);
+			Assert.Contains("This is a trial version. Data limited to 10 rows.", Get("trial=1").Text);
+		}
+
+		[Fact]
+		public void CubeDataListsMeasuresAndDimensions()
+		{
+			string json = Callback("CubeData~[Sales]");
+			Assert.StartsWith("'{measures:[{measure:{UniqueName:\"[Measures].[Amount]\",Caption:\"Sales Amount\"", json);
+			Assert.Contains("{hierarchy:{UniqueName:\"[Product].[Product]\",Caption:\"Product\",Description:\"Categories and subcategories\",LevelUniqueName:\"[Product].[Product].[Category]\",LevelCount:\"3\"}}", json);
+			Assert.DoesNotContain("{dimension:{UniqueName:\"[Measures]\"", json);
+			Assert.Equal("No access to [Sales]", Callback("CubeData~[Sales]", "on=refuseCube"));
+		}
+
+		[Fact]
+		public void KpisCarryValueGoalAndImages()
+		{
+			string json = Callback("Kpi~[Sales]~<Filters />");
+			Assert.Contains("{kpi:{Name:\"Revenue\",Value:\"47,520.00\",Goal:\"60,000.00\",Caption:\"Revenue\"", json);
+			Assert.Matches("StatusImageUrl:\"/WebResource.axd\\?d=[^\"]+\",TrendImageUrl:\"/WebResource.axd\\?d=[^\"]+\",Status:\"-0.208\",Trend:\"0.5\"", json);
+
+			string filtered = Callback("Kpi~[Sales]~" + "<Filters><Filter hierarchy=\"[Product].[Product]\" operator=\"Equal\" expression=\"[Product].[Product].&amp;[Bikes]\" /></Filters>");
+			Assert.Contains("Value:\"44,550.00\"", filtered);
+			Assert.Equal("{kpis:[]}", Callback("Kpi~[Sales]~<Filters />", "on=cancel"));
+		}
+
+		[Fact]
+		public void RunXmlQueryRendersThePivotTable()
+		{
+			string html = Callback(Command("RunXmlQuery", ProductsByRegion));
+			Assert.StartsWith("<table id=\"Viewer_DataTable\" class=\"OVTable\"", html);
+			Assert.Contains(">North</th><th class=\"OVTableColHeadCell\" style=\"width:150px\">South</th>", html);
+			Assert.Contains("OLAPViewer.drillDown(this, '[Product].[Product].&amp;[Bikes]','[Product]','[Product].[Product]');", html);
+			Assert.Equal("10,500.00 15,300.00 18,750.00 470.00 660.00 355.00 440.00 330.00 715.00", Cells(html));
+			Assert.Contains("tuple=\"[Region].[Region]=[Region].[Region].&amp;[North]|[Product].[Product]=[Product].[Product].&amp;[Bikes]|[Measures]=[Measures].[Amount]\"", html);
+		}
+
+		[Fact]
+		public void FiltersNarrowTheAxisOrTheSlice()
+		{
+			string onAxis = ProductsByRegion.Replace("</BIViewerSettings>",
+				"<Filters><Filter hierarchy=\"[Product].[Product]\" operator=\"Contains\" expression=\"ss\" /></Filters></BIViewerSettings>");
+			Assert.Equal("470.00 660.00 355.00", Cells(Callback(Command("RunXmlQuery", onAxis))));
+
+			string inWhere = ProductsByRegion.Replace("</BIViewerSettings>",
+				"<Filters><Filter hierarchy=\"[Date].[Year]\" operator=\"Not Equal\" expression=\"[Date].[Year].&amp;[2023]\" /></Filters></BIViewerSettings>");
+			string html = Callback(Command("RunXmlQuery", inWhere));
+			Assert.Equal("4,500.00 10,950.00 9,300.00 345.00 280.00 40.00 330.00 275.00 220.00", Cells(html));
+		}
+
+		[Fact]
+		public void RunSubQueryRendersOnlyTheRows()
+		{
+			string drilled = Products.Replace("<Dimension id=\"[Product].[Product]\" />",
+				"<Dimension id=\"[Product].[Product]\"><Item id=\"[Product].[Product].&amp;[Bikes].CHILDREN\" /></Dimension>");
+			string html = Callback(Command("RunSubQuery", drilled));
+			Assert.StartsWith("<tr>", html);
+			Assert.DoesNotContain("<table", html);
+			Assert.Contains(">Road Bikes</td>", html);
+			Assert.Equal("24,300.00 20,250.00", Cells(html));
+		}
+
+		[Fact]
+		public void DrillthroughListsTheFactRows()
+		{
+			string locks = "<BIViewerSettings><Cube id=\"[Sales]\" /><Options drillthrough=\"true\" /><Rows><Dimension id=\"[Product].[Product]\"><Item id=\"[Product].[Product].&amp;[Locks]\" /></Dimension></Rows>" +
+				"<Measures><Measure id=\"[Measures].[Amount]\" /></Measures></BIViewerSettings>";
+			string html = Callback(Command("Drillthrough", locks));
+			Assert.Contains(">Sales Amount</th>", html);
+			Assert.Equal(6, Regex.Matches(html, "<tr").Count);
+			Assert.Contains("<td>Locks</td><td>North</td><td>2023</td>", Regex.Replace(html, "\\s+", ""));
+		}
+
+		[Fact]
+		public void LevelMembersListTheChildrenNarrowedByPreQuery()
+		{
+			string command = "GetLevelMembers~[Sales]~[Product].[Product]~[Product].[Product]~3~x";
+			string json = Callback(command);
+			Assert.Equal("{members:[{member:{UniqueName:\"[Product].[Product].&[Bikes]\",LevelDepth:\"1\",LevelName:\"[Product].[Product].[Category]\",Caption:\"Bikes\",ChildCount:\"2\"}}," +
+				"{member:{UniqueName:\"[Product].[Product].&[Accessories]\",LevelDepth:\"1\",LevelName:\"[Product].[Product].[Category]\",Caption:\"Accessories\",ChildCount:\"2\"}}," +
+				"{member:{UniqueName:\"[Product].[Product].&[Clothing]\",LevelDepth:\"1\",LevelName:\"[Product].[Product].[Category]\",Caption:\"Clothing\",ChildCount:\"1\"}}]}", json);
+			Assert.Equal("{members:[{member:{UniqueName:\"[Product].[Product].&[Accessories]\",LevelDepth:\"1\",LevelName:\"[Product].[Product].[Category]\",Caption:\"Accessories\",ChildCount:\"2\"}}]}",
+				Callback(command, "on=filter"));
+		}
+
+		[Theory]
+		[InlineData("pie", "<tr><td>Bikes</td><td>44550</td></tr><tr><td>Accessories</td><td>1485</td></tr><tr><td>Clothing</td><td>1485</td></tr>")]
+		[InlineData("line", "<tr><td>Bikes</td><td>44550</td></tr><tr><td>Accessories</td><td>1485</td></tr><tr><td>Clothing</td><td>1485</td></tr>")]
+		[InlineData("bar", "<table class=\"NChartSeries\" title=\"Bikes\"><tr><td>Sales Amount</td><td>44550</td></tr></table>")]
+		public void ChartShowsTheCells(string type, string points)
+		{
+			string html = Callback(Command("Chart", Products, "~" + type + "~400~300~Columns~Pie~0~0"));
+			Assert.StartsWith("<div class=\"NChart\"", html);
+			Assert.Contains("height:300px;width:400px", html);
+			Assert.Contains(points, html);
+		}
+
+		[Fact]
+		public void ExcelExportsAreAttachments()
+		{
+			Response excel = CallbackResponse(Command("ExportExcel", ProductsByRegion), "");
+			Assert.Equal("application/vnd.ms-excel", excel.ContentType);
+			Assert.Equal("attachment; filename=OlapData.xls", excel.Header("content-disposition"));
+			Assert.Contains("<table id=\"Viewer_DataTable\" class=\"OVTable\"", excel.Text);
+			Assert.Contains(">18,750.00</td>", excel.Text);
+
+			string locks = "<BIViewerSettings><Cube id=\"[Sales]\" /><Options drillthrough=\"true\" /><Rows><Dimension id=\"[Product].[Product]\"><Item id=\"[Product].[Product].&amp;[Locks]\" /></Dimension></Rows><Measures><Measure id=\"[Measures].[Quantity]\" /></Measures></BIViewerSettings>";
+			Response drillthrough = CallbackResponse(Command("ExportExcelDrillthrough", locks), "");
+			Assert.Equal("attachment; filename=OlapDrillthrough.xls", drillthrough.Header("content-disposition"));
+			Assert.Contains("Locks", drillthrough.Text);
+		}
+
+		[Fact]
+		public void PdfExportHoldsTheTable()
+		{
+			Response pdf = CallbackResponse(Command("ExportPDF", ProductsByRegion), "");
+			Assert.Equal("application/pdf", pdf.ContentType);
+			Assert.Equal("attachment; filename=Document.pdf", pdf.Header("content-disposition"));
+			Assert.StartsWith("%PDF-1.4", pdf.Text);
+			Assert.Contains("(Bikes   10,500.00   15,300.00   18,750.00) Tj", pdf.Text);
+			Assert.Contains("%%EOF", pdf.Text);
+		}
+
+		[Fact]
+		public void BadSettingsGiveExceptionDetails()
+		{
+			string html = Callback("RunXmlQuery~" + Uri.EscapeDataString("<BIViewerSettings>"));
+			Assert.StartsWith("<b>Message:</b><br>Could not load settings xml.<br>", html);
+		}
+
+		[Fact]
+		public void RenderEventsReachTheirHandlers()
+		{
+			Response response = CallbackResponse(Command("RunXmlQuery", ProductsByRegion), "on=cell,end");
+			Assert.Contains(">(10,500.00)</td>", response.Text);
+			Assert.NotNull(response.Header("X-Render-End"));
+
+			Response excel = CallbackResponse(Command("ExportExcel", ProductsByRegion), "on=cell");
+			Assert.Contains(">(10,500.00 [Measures].[Amount])</td>", excel.Text);
+
+			string stopped = Callback(Command("RunXmlQuery", ProductsByRegion), "on=timeout&timeout=0");
+			Assert.Contains("<td class=\"ErrorMsg\" colspan=\"4\">Stopped by the handler.</td>", stopped);
+			Assert.DoesNotContain("OVTableCell", stopped);
+		}
+
+		[Fact]
+		public void TrialStopsTheRowsAfterTen()
+		{
+			string many = "<BIViewerSettings><Cube id=\"[Sales]\" /><Rows showEmpty=\"True\"><Dimension id=\"[Product].[Product]\">" +
+				"<Item id=\"[Product].[Product].[Subcategory].ALLMEMBERS\" /></Dimension><Dimension id=\"[Region].[Region]\" /></Rows>" +
+				"<Measures><Measure id=\"[Measures].[Amount]\" /></Measures></BIViewerSettings>";
+			Assert.Equal(15, Regex.Matches(Callback(Command("RunXmlQuery", many)), "OVTableRowHeadCell\" style").Count / 2);
+			string trial = Callback(Command("RunXmlQuery", many), "trial=1");
+			Assert.Equal(10, Regex.Matches(trial, "OVTableRowHeadCell\" style").Count / 2);
+			Assert.Contains(">Trial version is limited to 10 rows.</td>", trial);
+		}
+
+		[Fact]
+		public void PostedSettingsRaiseSettingsChanged()
+		{
+			string page = Get("on=changed").Text;
+			string viewState = Regex.Match(page, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value;
+			byte[] body = System.Text.Encoding.ASCII.GetBytes("__VIEWSTATE=" + Uri.EscapeDataString(viewState) +
+				"&Viewer_SettingsXml=" + Uri.EscapeDataString(Uri.EscapeDataString(Products)));
+			Response response = Site.Value.Process("POST", "/Viewer.aspx", "on=changed", body, "application/x-www-form-urlencoded");
+			Assert.Equal(Products, Uri.UnescapeDataString(response.Header("X-Settings-Changed").Replace("+", " ")));
 		}
 	}
 }

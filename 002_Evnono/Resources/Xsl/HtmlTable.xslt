@@ -65,9 +65,9 @@
     </xsl:choose>
   </xsl:template>
 
-  <!-- A member's caption, after a drill-down image when it has children. -->
+  <!-- A member's caption, after a drill-down image when it has children; the long form (the exports) has none. -->
   <xsl:template match="x:Member">
-    <xsl:if test="x:CHILDREN_CARDINALITY &gt; 0">
+    <xsl:if test="x:CHILDREN_CARDINALITY &gt; 0 and not($FullCells)">
       <xsl:value-of disable-output-escaping="yes" select="ext:GetDrillDownImage(string(x:UName), string(x:DIMENSION_UNIQUE_NAME), string(@Hierarchy), string(x:LName))" />
     </xsl:if>
     <xsl:value-of select="x:Caption" />

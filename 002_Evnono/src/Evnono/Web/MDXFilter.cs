@@ -88,7 +88,7 @@ namespace Evnono.Web
 
                 if (this._Hierarchy.Length > 0 && this._Hierarchy.Contains("]"))
                 {
-                    retVal = this._Hierarchy.Substring(0, this._Hierarchy.IndexOf("]"));
+                    retVal = this._Hierarchy.Substring(0, this._Hierarchy.IndexOf("]") + 1);
                 }
 
                 return retVal;
