@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
 using Evnono.SecureLicense;
 using Evnono.Web;
 
@@ -29,7 +30,10 @@ namespace Evnono.Tests
 			var license = new SecureLicense.SecureLicense();
 			license.LoadLicenseTemplate(LicenseTests.Template(trial ? LicenseTests.Sample(new TrialCheck()) : LicenseTests.Sample()));
 			Set(viewer, "_license", license);
+			// The rest of the constructor: the cube connection manager and the default size.
 			Set(viewer, "_cubeHelper", Activator.CreateInstance(typeof(BIViewer).Assembly.GetType("App.CubeExplorer.CubeConnectionManager"), viewer));
+			viewer.Width = Unit.Percentage(100);
+			viewer.Height = Unit.Pixel(500);
 			return viewer;
 		}
 

@@ -1,0 +1,36 @@
+/* BIBreadcrumb: the drill-down steps above the data; a click on a step shows the data as it was there. */
+function BIBreadcrumb(viewer) {
+	this.viewer = viewer;
+	this.element = IJL.$(viewer.id + "_BreadcrumbDiv");
+	this.steps = [];
+}
+
+BIBreadcrumb.prototype.reset = function (settings) {
+	this.steps = [{ caption: "Top", settings: settings }];
+	this.render();
+};
+
+BIBreadcrumb.prototype.add = function (caption, settings) {
+	this.steps.push({ caption: caption, settings: settings });
+	this.render();
+};
+
+BIBreadcrumb.prototype.render = function () {
+	var self = this;
+	this.element.innerHTML = "";
+	for (var i = 0; i < this.steps.length; i++) {
+		if (i > 0) IJL.create("span", { textContent: " \u203a " }, this.element);
+		var link = IJL.create("a", { href: "#", className: "BIBreadcrumbStep", textContent: this.steps[i].caption }, this.element);
+		link.onclick = (function (index) {
+			return function () { self.go(index); return false; };
+		})(i);
+	}
+};
+
+BIBreadcrumb.prototype.go = function (index) {
+	var step = this.steps[index];
+	this.steps.length = index + 1;
+	this.viewer.applySettings(step.settings);
+	this.viewer.run(true);
+	this.render();
+};
