@@ -9,8 +9,9 @@ namespace Evnono.Tests
 	{
 		private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 
-		// Parameters are given as KEY=value: Mono's InstallContext keeps a leading '/' in the key.
-		private InstallShortcut.Installer Run(bool install, params string[] args)
+		// Parameters are given as KEY=value in lower case: Mono's InstallContext keeps a leading '/' in the key and
+		// lowers the whole parameter, value too.
+		private void Run(bool install, params string[] args)
 		{
 			var installer = new InstallShortcut.Installer();
 			installer.Context = new InstallContext(Path.Combine(_folder, "install.log"), args);
@@ -18,7 +19,6 @@ namespace Evnono.Tests
 				installer.Install(new Hashtable());
 			else
 				installer.Uninstall(new Hashtable());
-			return installer;
 		}
 
 		private string Shortcut(string name)
@@ -29,13 +29,13 @@ namespace Evnono.Tests
 		[Fact]
 		public void InstallWritesShortcutAndUninstallDeletesIt()
 		{
-			Run(true, "SHORTCUTFOLDER=" + _folder, "SHORTCUTNAME=Viewer", "VDIR=bi", "PORT=8080");
-			string text = Shortcut("Viewer");
+			Run(true, "SHORTCUTFOLDER=" + _folder, "SHORTCUTNAME=viewer", "VDIR=bi", "PORT=8080");
+			string text = Shortcut("viewer");
 			Assert.Contains("BASEURL=http://localhost:8080/bi", text);
 			Assert.Contains("[InternetShortcut]\nURL=http://localhost:8080/bi", text.Replace("\r", ""));
 
-			Run(false, "SHORTCUTFOLDER=" + _folder, "SHORTCUTNAME=Viewer");
-			Assert.False(File.Exists(Path.Combine(_folder, "Viewer.url")));
+			Run(false, "SHORTCUTFOLDER=" + _folder, "SHORTCUTNAME=viewer");
+			Assert.False(File.Exists(Path.Combine(_folder, "viewer.url")));
 		}
 
 		[Theory]
@@ -43,23 +43,23 @@ namespace Evnono.Tests
 		[InlineData("PORT= ")]
 		public void DefaultOrBlankPortIsLeftOut(string port)
 		{
-			Run(true, "SHORTCUTFOLDER=" + _folder, "SHORTCUTNAME=P", "VDIR=bi", port);
-			Assert.Contains("URL=http://localhost/bi", Shortcut("P"));
+			Run(true, "SHORTCUTFOLDER=" + _folder, "SHORTCUTNAME=p", "VDIR=bi", port);
+			Assert.Contains("URL=http://localhost/bi", Shortcut("p"));
 		}
 
 		[Fact]
 		public void GivenUrlWins()
 		{
-			Run(true, "SHORTCUTFOLDER=" + _folder, "SHORTCUTNAME=U", "VDIR=bi", "PORT=81", "SHORTCUTURL=http://intranet.test/reports");
-			Assert.Contains("URL=http://intranet.test/reports", Shortcut("U"));
-			Assert.DoesNotContain("localhost", Shortcut("U"));
+			Run(true, "SHORTCUTFOLDER=" + _folder, "SHORTCUTNAME=u", "VDIR=bi", "PORT=81", "SHORTCUTURL=http://intranet.test/reports");
+			Assert.Contains("URL=http://intranet.test/reports", Shortcut("u"));
+			Assert.DoesNotContain("localhost", Shortcut("u"));
 		}
 
 		[Fact]
 		public void MissingFolderIsLoggedNotThrown()
 		{
 			string missing = Path.Combine(_folder, "missing");
-			Run(true, "SHORTCUTFOLDER=" + missing, "SHORTCUTNAME=M", "VDIR=bi");
+			Run(true, "SHORTCUTFOLDER=" + missing, "SHORTCUTNAME=m", "VDIR=bi");
 			Assert.False(Directory.Exists(missing));
 		}
 	}

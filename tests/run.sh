@@ -4,7 +4,6 @@ set -u
 cd "$(dirname "$0")/.."
 dotnet build Evnono.slnx -nologo -v q || exit 1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
-export MONO_IOMAP=all
 mono "$runner" tests/site/bin/Evnono.Tests.dll -noshadow -parallel none -xml tests/site/bin/results.xml "$@"
 rc=$?
 [ -f tests/site/bin/results.xml ] || { echo "0 passed, 1 failed"; exit 1; }
