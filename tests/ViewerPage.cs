@@ -13,7 +13,7 @@ namespace Evnono.Tests
 	/// <summary>
 	/// The page the viewer tests request (tests/site/web.config maps Viewer.aspx to it). It creates the viewer behind
 	/// the licence check with a template licence (a trial one with ?trial=1) and joins it to a form as a page would.
-	/// ?mode=ReadOnly, ?timeout=seconds and ?on=handler,... set the viewer up for a test.
+	/// ?mode=ReadOnly, ?source=cube file, ?timeout=seconds and ?on=handler,... set the viewer up for a test.
 	/// </summary>
 	public class ViewerPage : Page
 	{
@@ -48,6 +48,8 @@ namespace Evnono.Tests
 			BIViewer viewer = CreateBehindLicence(Request.QueryString["trial"] == "1");
 			viewer.ID = "Viewer";
 			viewer.ConnectionStringName = "Sales";
+			if (Request.QueryString["source"] != null)
+				viewer.ConnectionString = "Data Source=" + Request.QueryString["source"];
 			if (Request.QueryString["mode"] == "ReadOnly")
 				viewer.ViewMode = BIViewerMode.ReadOnly;
 			if (Request.QueryString["timeout"] != null)

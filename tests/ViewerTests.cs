@@ -45,6 +45,10 @@ namespace Evnono.Tests
 			"<BIViewerSettings><Cube id=\"[Sales]\" /><Rows showEmpty=\"False\"><Dimension id=\"[Product].[Product]\" /></Rows>" +
 			"<Measures><Measure id=\"[Measures].[Amount]\" /></Measures></BIViewerSettings>";
 
+		private const string LocksDrillthrough =
+			"<BIViewerSettings><Cube id=\"[Sales]\" /><Options drillthrough=\"true\" /><Rows><Dimension id=\"[Product].[Product]\"><Item id=\"[Product].[Product].&amp;[Locks]\" /></Dimension></Rows>" +
+			"<Measures><Measure id=\"[Measures].[Amount]\" /></Measures></BIViewerSettings>";
+
 		private static string Cells(string html)
 		{
 			return string.Join(" ", Regex.Matches(html, "class=\"OVTableCell\"[^>]*>([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value));
@@ -134,9 +138,7 @@ namespace Evnono.Tests
 		[Fact]
 		public void DrillthroughListsTheFactRows()
 		{
-			string locks = "<BIViewerSettings><Cube id=\"[Sales]\" /><Options drillthrough=\"true\" /><Rows><Dimension id=\"[Product].[Product]\"><Item id=\"[Product].[Product].&amp;[Locks]\" /></Dimension></Rows>" +
-				"<Measures><Measure id=\"[Measures].[Amount]\" /></Measures></BIViewerSettings>";
-			string html = Callback(Command("Drillthrough", locks));
+			string html = Callback(Command("Drillthrough", LocksDrillthrough));
 			Assert.Contains(">Sales Amount</th>", html);
 			Assert.Equal(6, Regex.Matches(html, "<tr").Count);
 			Assert.Contains("<td>Locks</td><td>North</td><td>2023</td>", Regex.Replace(html, "\\s+", ""));
@@ -175,8 +177,7 @@ namespace Evnono.Tests
 			Assert.Contains("<table id=\"Viewer_DataTable\" class=\"OVTable\"", excel.Text);
 			Assert.Contains(">18,750.00</td>", excel.Text);
 
-			string locks = "<BIViewerSettings><Cube id=\"[Sales]\" /><Options drillthrough=\"true\" /><Rows><Dimension id=\"[Product].[Product]\"><Item id=\"[Product].[Product].&amp;[Locks]\" /></Dimension></Rows><Measures><Measure id=\"[Measures].[Quantity]\" /></Measures></BIViewerSettings>";
-			Response drillthrough = CallbackResponse(Command("ExportExcelDrillthrough", locks), "");
+			Response drillthrough = CallbackResponse(Command("ExportExcelDrillthrough", LocksDrillthrough), "");
 			Assert.Equal("attachment; filename=OlapDrillthrough.xls", drillthrough.Header("content-disposition"));
 			Assert.Contains("Locks", drillthrough.Text);
 		}
@@ -193,10 +194,12 @@ namespace Evnono.Tests
 		}
 
 		[Fact]
-		public void BadSettingsGiveExceptionDetails()
+		public void BadSettingsOrCubeFileGiveExceptionDetails()
 		{
 			string html = Callback("RunXmlQuery~" + Uri.EscapeDataString("<BIViewerSettings>"));
 			Assert.StartsWith("<b>Message:</b><br>Could not load settings xml.<br>", html);
+			Assert.StartsWith("<b>Message:</b><br>A connection cannot be made to the cube file", Callback("CubeData~[Sales]", "source=missing.cube.xml"));
+			Assert.StartsWith("<b>Message:</b><br>A connection cannot be made to the cube file", Callback(Command("RunXmlQuery", Products), "source=missing.cube.xml"));
 		}
 
 		[Fact]

@@ -130,9 +130,9 @@ namespace Microsoft.AnalysisServices.AdomdClient
 		public AdomdDataReader ExecuteReader()
 		{
 			MdxResult result = Execute();
-			var table = new DataTable();
 			if (result.Drillthrough)
 				return new AdomdDataReader(Drillthrough(result));
+			var table = new DataTable();
 			int columns = result.Axes[0].Tuples.Count;
 			List<CubeMember[]> rows = result.Axes.Count > 1 ? result.Axes[1].Tuples : new List<CubeMember[]> { new CubeMember[0] };
 			int headers = rows.Count > 0 ? rows[0].Length : 0;

@@ -16,6 +16,8 @@ namespace Microsoft.AnalysisServices.AdomdClient
 
 		internal CellSet(MdxResult result)
 		{
+			if (result.Drillthrough)
+				throw new AdomdErrorResponseException("The query could not be processed: a DRILLTHROUGH query answers only as rows.");
 			_result = result;
 			Axes = new AxisCollection();
 			foreach (MdxResult.Axis axis in result.Axes)
