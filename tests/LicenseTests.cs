@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using System.Xml;
@@ -121,7 +122,8 @@ namespace Evnono.Tests
 		public void UnsignedKeyIsRefused()
 		{
 			var keys = new LicenseKeyManager();
-			Assert.ThrowsAny<Exception>(() => new SecureLicense.SecureLicense().LoadLicenseKey(keys, Template(Sample())));
+			var e = Assert.Throws<CryptographicException>(() => new SecureLicense.SecureLicense().LoadLicenseKey(keys, Template(Sample())));
+			Assert.Equal("Verification failed: No Signature was found in the document.", e.Message);
 		}
 
 		[Fact]

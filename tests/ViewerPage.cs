@@ -66,7 +66,7 @@ namespace Evnono.Tests
 			if (handlers.Contains(",cell,"))
 				viewer.CellRender += (s, e) => e.CellText = "(" + e.CellFormattedValue + (e.MeasureTupleUniqueName == null ? "" : " " + e.MeasureTupleUniqueName) + ")";
 			if (handlers.Contains(",end,"))
-				viewer.RenderEnd += (s, e) => Response.AppendHeader("X-Render-End", e.RenderResult.Length.ToString());
+				viewer.RenderEnd += (s, e) => Response.AppendHeader("X-Render-End", Server.UrlEncode(viewer.SettingsXml));
 			if (handlers.Contains(",timeout,"))
 				viewer.RenderTimeout += (s, e) => e.TimeoutMessage = "Stopped by the handler.";
 			if (handlers.Contains(",changed,"))

@@ -207,7 +207,7 @@ namespace Evnono.Tests
 		{
 			Response response = CallbackResponse(Command("RunXmlQuery", ProductsByRegion), "on=cell,end");
 			Assert.Contains(">(10,500.00)</td>", response.Text);
-			Assert.NotNull(response.Header("X-Render-End"));
+			Assert.Equal(ProductsByRegion, Uri.UnescapeDataString(response.Header("X-Render-End").Replace("+", " ")));
 
 			Response excel = CallbackResponse(Command("ExportExcel", ProductsByRegion), "on=cell");
 			Assert.Contains(">(10,500.00 [Measures].[Amount])</td>", excel.Text);
