@@ -80,9 +80,8 @@ namespace Microsoft.AnalysisServices.AdomdClient
 			Value = value;
 		}
 
-		public string ParameterName { get; private set; }
-
-		public object Value { get; private set; }
+		internal readonly string ParameterName;
+		internal readonly object Value;
 	}
 
 	public class AdomdParameterCollection
@@ -100,20 +99,20 @@ namespace Microsoft.AnalysisServices.AdomdClient
 	{
 		private readonly AdomdConnection _connection;
 
+		private readonly string _commandText;
+
 		public AdomdCommand(string commandText, AdomdConnection connection)
 		{
-			CommandText = commandText;
+			_commandText = commandText;
 			_connection = connection;
 			Parameters = new AdomdParameterCollection();
 		}
-
-		public string CommandText { get; set; }
 
 		public AdomdParameterCollection Parameters { get; private set; }
 
 		internal MdxResult Execute()
 		{
-			return MdxQuery.Execute(CommandText, _connection.Cubes, Parameters.Values);
+			return MdxQuery.Execute(_commandText, _connection.Cubes, Parameters.Values);
 		}
 
 		public CellSet ExecuteCellSet()

@@ -99,13 +99,10 @@ namespace Microsoft.AnalysisServices.AdomdClient
 	{
 		internal Axis(MdxResult.Axis axis)
 		{
-			Name = axis.Name;
 			Positions = new PositionCollection();
 			for (int i = 0; i < axis.Tuples.Count; i++)
 				Positions.Items.Add(new Position(i, axis.Tuples[i]));
 		}
-
-		public string Name { get; private set; }
 
 		public PositionCollection Positions { get; private set; }
 	}
@@ -134,7 +131,6 @@ namespace Microsoft.AnalysisServices.AdomdClient
 			_member = member;
 		}
 
-		public string Name { get { return _member.Name; } }
 		public string UniqueName { get { return _member.UniqueName; } }
 		public string Caption { get { return _member.Caption; } }
 		public long ChildCount { get { return _member.Children.Count; } }
@@ -163,8 +159,6 @@ namespace Microsoft.AnalysisServices.AdomdClient
 		{
 			_result = result;
 		}
-
-		public int Count { get { return _result.Values.Length; } }
 
 		public Cell this[int ordinal]
 		{

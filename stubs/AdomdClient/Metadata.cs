@@ -50,11 +50,11 @@ namespace Microsoft.AnalysisServices.AdomdClient
 	public class Measure
 	{
 		internal Measure() { }
-		public string Name { get; internal set; }
+		internal string Name;
 		public string UniqueName { get; internal set; }
 		public string Caption { get; internal set; }
 		public string Description { get; internal set; }
-		public string DefaultFormatString { get; internal set; }
+		internal string DefaultFormatString;
 	}
 
 	public class MeasureCollection : MetadataCollection<Measure>
@@ -65,7 +65,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
 	public class Dimension
 	{
 		internal Dimension() { }
-		public string Name { get; internal set; }
+		internal string Name;
 		public string UniqueName { get; internal set; }
 		public string Caption { get; internal set; }
 		public string Description { get; internal set; }
@@ -81,7 +81,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
 	public class Hierarchy
 	{
 		internal Hierarchy() { }
-		public string Name { get; internal set; }
+		internal string Name;
 		public string UniqueName { get; internal set; }
 		public string Caption { get; internal set; }
 		public string Description { get; internal set; }
@@ -99,9 +99,9 @@ namespace Microsoft.AnalysisServices.AdomdClient
 	public class Level
 	{
 		internal Level() { }
-		public string Name { get; internal set; }
+		internal string Name;
 		public string UniqueName { get; internal set; }
-		public int LevelNumber { get; internal set; }
+		internal int LevelNumber;
 		internal Hierarchy ParentHierarchy;
 	}
 
