@@ -186,7 +186,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
 		}
 	}
 
-	/// <summary>A read-only list, as ADOMD.NET's collections of query results are.</summary>
+	/// <summary>A read-only list, as ADOMD.NET's collections of query results and metadata are.</summary>
 	public abstract class ResultCollection<T> : IEnumerable
 	{
 		internal readonly List<T> Items = new List<T>();

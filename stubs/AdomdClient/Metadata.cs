@@ -1,7 +1,6 @@
 // Stand-in for ADOMD.NET's metadata objects (cubes, measures, dimensions, hierarchies, levels, KPIs),
 // filled from the cube file by CubeFile.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace Microsoft.AnalysisServices.AdomdClient
@@ -13,16 +12,8 @@ namespace Microsoft.AnalysisServices.AdomdClient
 	}
 
 	/// <summary>A read-only list of metadata objects that can be found by name.</summary>
-	public abstract class MetadataCollection<T> : IEnumerable where T : class
+	public abstract class MetadataCollection<T> : ResultCollection<T> where T : class
 	{
-		internal readonly List<T> Items = new List<T>();
-
-		public int Count { get { return Items.Count; } }
-
-		public T this[int index] { get { return Items[index]; } }
-
-		public IEnumerator GetEnumerator() { return Items.GetEnumerator(); }
-
 		public T Find(string name)
 		{
 			return Items.Find(item => string.Equals(NameOf(item), name, StringComparison.OrdinalIgnoreCase));
