@@ -99,6 +99,7 @@ namespace Evnono.Example
 		private readonly byte[] _body;
 		private readonly string _contentType;
 		private readonly MemoryStream _output = new MemoryStream();
+		private bool _closed;
 		public readonly ManualResetEvent Done = new ManualResetEvent(false);
 		public readonly Response Response = new Response();
 
@@ -138,7 +139,14 @@ namespace Evnono.Example
 			Response.Headers.Add(new[] { name, value });
 		}
 
-		public override void SendResponseFromMemory(byte[] data, int length) { _output.Write(data, 0, length); }
+		/// <summary>After Response.Close() nothing more reaches the client, as under IIS.</summary>
+		public override void CloseConnection() { _closed = true; }
+
+		public override void SendResponseFromMemory(byte[] data, int length)
+		{
+			if (!_closed)
+				_output.Write(data, 0, length);
+		}
 
 		public override void EndOfRequest()
 		{

@@ -121,6 +121,11 @@ namespace Evnono.Tests
 				"<Filters><Filter hierarchy=\"[Date].[Year]\" operator=\"Not Equal\" expression=\"[Date].[Year].&amp;[2023]\" /></Filters></BIViewerSettings>");
 			string html = Callback(Command("RunXmlQuery", inWhere));
 			Assert.Equal("4,500.00 10,950.00 9,300.00 345.00 280.00 40.00 330.00 275.00 220.00", Cells(html));
+
+			// A slicer set of two regions (South and West) sums over both.
+			string twoRegions = Products.Replace("</BIViewerSettings>",
+				"<Filters><Filter hierarchy=\"[Region].[Region]\" operator=\"Not Equal\" expression=\"[Region].[Region].&amp;[North]\" /></Filters></BIViewerSettings>");
+			Assert.Equal("34,050.00 1,015.00 1,045.00", Cells(Callback(Command("RunXmlQuery", twoRegions))));
 		}
 
 		[Fact]
@@ -176,10 +181,12 @@ namespace Evnono.Tests
 			Assert.Equal("attachment; filename=OlapData.xls", excel.Header("content-disposition"));
 			Assert.Contains("<table id=\"Viewer_DataTable\" class=\"OVTable\"", excel.Text);
 			Assert.Contains(">18,750.00</td>", excel.Text);
+			Assert.EndsWith("</table>", excel.Text.TrimEnd());
 
 			Response drillthrough = CallbackResponse(Command("ExportExcelDrillthrough", LocksDrillthrough), "");
 			Assert.Equal("attachment; filename=OlapDrillthrough.xls", drillthrough.Header("content-disposition"));
 			Assert.Contains("Locks", drillthrough.Text);
+			Assert.EndsWith("</table>\n</div>", drillthrough.Text.TrimEnd());
 		}
 
 		[Fact]
@@ -190,7 +197,7 @@ namespace Evnono.Tests
 			Assert.Equal("attachment; filename=Document.pdf", pdf.Header("content-disposition"));
 			Assert.StartsWith("%PDF-1.4", pdf.Text);
 			Assert.Contains("(Bikes   10,500.00   15,300.00   18,750.00) Tj", pdf.Text);
-			Assert.Contains("%%EOF", pdf.Text);
+			Assert.EndsWith("%%EOF", pdf.Text.TrimEnd());
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 // Stand-in for the Analysis Services query processor: parses the MDX the viewer writes and answers it from the
-// cube file's fact rows. A cell is the sum of the fact rows under its members and the WHERE slicer.
+// cube file's fact rows. A cell is the sum of the fact rows under its members and the WHERE slicer; a slicer set of
+// several members of one hierarchy sums over them.
 // What it does not understand is refused with AdomdErrorResponseException.
 using System;
 using System.Collections.Generic;
@@ -574,8 +575,8 @@ namespace Microsoft.AnalysisServices.AdomdClient
 				var members = new List<CubeMember>();
 				for (int a = 0, rest = ordinal; a < sizes.Length; rest /= sizes[a], a++)
 					members.AddRange(result.Axes[a].Tuples[rest % sizes[a]]);
-				members.AddRange(slicer);
 				List<FactRow> rows = Rows(cube, members, slicer);
+				members.AddRange(slicer);
 				if (result.Drillthrough)
 				{
 					result.DrillthroughRows = rows;
