@@ -10,8 +10,15 @@ BIBreadcrumb.prototype.reset = function (settings) {
 	this.render();
 };
 
-BIBreadcrumb.prototype.add = function (caption, settings) {
-	this.steps.push({ caption: caption, settings: settings });
+BIBreadcrumb.prototype.add = function (caption, settings, member) {
+	this.steps.push({ caption: caption, settings: settings, member: member });
+	this.render();
+};
+
+/* A drilled member was collapsed: its step goes. */
+BIBreadcrumb.prototype.remove = function (member) {
+	for (var i = this.steps.length - 1; i > 0; i--)
+		if (this.steps[i].member === member) this.steps.splice(i, 1);
 	this.render();
 };
 

@@ -45,7 +45,7 @@ BIFilterWindow.prototype.loadMembers = function () {
 /* Lists the children of a hierarchy's top or of a member under the given element. */
 BIFilterWindow.prototype.expand = function (under, parent) {
 	var self = this, hierarchy = this.hierarchy.value, info = this.viewer.hierarchies[hierarchy];
-	this.viewer.callback(["GetLevelMembers", encodeURIComponent(this.viewer.cube), encodeURIComponent(hierarchy), encodeURIComponent(parent), info.levelCount, "members"],
+	this.viewer.callback(["GetLevelMembers", IJL.encodePart(this.viewer.cube), IJL.encodePart(hierarchy), IJL.encodePart(parent), info.levelCount, "members"],
 		function (result) {
 			var members = IJL.evalLiteral(result).members;
 			for (var i = 0; i < members.length; i++) {

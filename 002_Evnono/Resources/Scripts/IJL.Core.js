@@ -23,6 +23,11 @@ IJL.escapeXml = function (text) {
 
 IJL.escapeHtml = IJL.escapeXml;
 
+/* A part of a callback argument that the server URL-decodes; the server splits the argument on "~", so it is encoded too. */
+IJL.encodePart = function (text) {
+	return encodeURIComponent(text).replace(/~/g, "%7E");
+};
+
 /* The server answers with JavaScript literals ('{...}' strings or {...} objects); this reads one. */
 IJL.evalLiteral = function (text) {
 	var value = new Function("return (" + text + ");")();

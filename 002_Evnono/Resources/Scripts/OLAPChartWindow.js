@@ -20,6 +20,6 @@ OLAPChartWindow.prototype.show = function () {
 
 OLAPChartWindow.prototype.draw = function () {
 	var chart = this.chart;
-	this.viewer.callback(["Chart", encodeURIComponent(this.viewer.settingsXml()), this.type.value, 500, 400, this.by.value, "Pie", 0, 0],
+	this.viewer.callback(["Chart", IJL.encodePart(this.viewer.settingsXml()), this.type.value, 500, 400, this.by.value, "Pie", 0, 0],
 		function (html) { chart.innerHTML = html; });
 };

@@ -36,11 +36,14 @@ OLAPViewer.Viewer.prototype.el = function (suffix) {
 	return IJL.$(this.id + suffix);
 };
 
-/* Runs a callback; an error the server answers with goes to the debug window instead of onResult. */
+/* Runs a callback; an error the server answers with goes to the debug window instead of onResult. The answer is
+   handed on once the page's callback machinery has returned, so that onResult may start another callback. */
 OLAPViewer.Viewer.prototype.callback = function (parts, onResult) {
 	WebForm_DoCallback(this.id, parts.join("~"), function (result) {
-		if (OLAPViewer.isError(result)) IJL.UI.DebugWindow.show(result);
-		else onResult(result);
+		setTimeout(function () {
+			if (OLAPViewer.isError(result)) IJL.UI.DebugWindow.show(result);
+			else onResult(result);
+		}, 0);
 	}, null, function (message) { IJL.UI.DebugWindow.show(message); }, true);
 };
 
@@ -220,7 +223,7 @@ OLAPViewer.Viewer.prototype.run = function (keepBreadcrumb) {
 	if (!this.isRunnable()) return;
 	this.writeSettings();
 	this.refreshWindow.hide();
-	this.callback(["RunXmlQuery", encodeURIComponent(settings)], function (html) {
+	this.callback(["RunXmlQuery", IJL.encodePart(settings)], function (html) {
 		self.el("_DataDiv").innerHTML = html;
 		self.hasQuery = true;
 		self.enableButtons();
@@ -236,9 +239,10 @@ OLAPViewer.Viewer.prototype.drillDown = function (img, member, hierarchy) {
 	if (img.expandedRows) {
 		for (var i = 0; i < img.expandedRows.length; i++) row.parentNode.removeChild(img.expandedRows[i]);
 		img.expandedRows = null;
+		this.breadcrumb.remove(member);
 		return;
 	}
-	this.callback(["RunSubQuery", encodeURIComponent(settings)], function (html) {
+	this.callback(["RunSubQuery", IJL.encodePart(settings)], function (html) {
 		var holder = IJL.create("tbody", { innerHTML: html }), added = [], next = row.nextSibling;
 		while (holder.rows.length) {
 			var child = holder.rows[0];
@@ -247,7 +251,7 @@ OLAPViewer.Viewer.prototype.drillDown = function (img, member, hierarchy) {
 			added.push(child);
 		}
 		img.expandedRows = added;
-		self.breadcrumb.add(IJL.closest(img, "TD").textContent, settings);
+		self.breadcrumb.add(IJL.closest(img, "TD").textContent, settings, member);
 	});
 };
 
@@ -265,7 +269,7 @@ OLAPViewer.Viewer.prototype.showKpiButton = function (selected) {
 
 OLAPViewer.Viewer.prototype.loadKpis = function () {
 	var div = this.el("_KPIDiv");
-	this.callback(["Kpi", this.cube, this.filtersXml()], function (result) {
+	this.callback(["Kpi", this.cube, this.filtersXml().replace(/~/g, "&#126;")], function (result) {
 		var kpis = IJL.evalLiteral(result).kpis, rows = [];
 		for (var i = 0; i < kpis.length; i++) {
 			var k = kpis[i].kpi;
@@ -283,7 +287,7 @@ OLAPViewer.Viewer.prototype.exportFile = function (command, settings) {
 	var form = window._form || document.forms[0];
 	IJL.postForm(form.action, {
 		__CALLBACKID: this.id,
-		__CALLBACKPARAM: command + "~" + encodeURIComponent(settings),
+		__CALLBACKPARAM: command + "~" + IJL.encodePart(settings),
 		__VIEWSTATE: form.__VIEWSTATE ? form.__VIEWSTATE.value : ""
 	}, this.id + "_ExportFrame");
 };
@@ -311,7 +315,7 @@ OLAPViewer.Viewer.prototype.drillthrough = function (cell) {
 	}
 	var settings = "<BIViewerSettings><Cube id=\"" + IJL.escapeXml(this.cube) + "\" /><Options drillthrough=\"true\" /><Rows>" + rows +
 		"</Rows><Measures>" + measures + "</Measures>" + this.filtersXml() + "</BIViewerSettings>";
-	this.callback(["Drillthrough", encodeURIComponent(settings)], function (html) { self.drillthroughWindow.show(html, settings); });
+	this.callback(["Drillthrough", IJL.encodePart(settings)], function (html) { self.drillthroughWindow.show(html, settings); });
 };
 
 /* The context menu's mouseover and mouseout: whether a click elsewhere should close it. */
