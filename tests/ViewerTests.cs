@@ -126,6 +126,11 @@ namespace Evnono.Tests
 			string twoRegions = Products.Replace("</BIViewerSettings>",
 				"<Filters><Filter hierarchy=\"[Region].[Region]\" operator=\"Not Equal\" expression=\"[Region].[Region].&amp;[North]\" /></Filters></BIViewerSettings>");
 			Assert.Equal("34,050.00 1,015.00 1,045.00", Cells(Callback(Command("RunXmlQuery", twoRegions))));
+
+			// A slicer set that holds no region leaves no cell.
+			string noRegion = Products.Replace("</BIViewerSettings>",
+				"<Filters><Filter hierarchy=\"[Region].[Region]\" operator=\"Contains\" expression=\"zzz\" /></Filters></BIViewerSettings>");
+			Assert.Equal("", Cells(Callback(Command("RunXmlQuery", noRegion))));
 		}
 
 		[Fact]

@@ -1,6 +1,6 @@
 // Stand-in for the Analysis Services query processor: parses the MDX the viewer writes and answers it from the
 // cube file's fact rows. A cell is the sum of the fact rows under its members and the WHERE slicer; a slicer set of
-// several members of one hierarchy sums over them.
+// several members of one hierarchy sums over them, and a slicer set of no tuple leaves every cell empty.
 // What it does not understand is refused with AdomdErrorResponseException.
 using System;
 using System.Collections.Generic;
@@ -246,8 +246,8 @@ namespace Microsoft.AnalysisServices.AdomdClient
 							Property(member, property);
 				result.Axes.Add(axis.Key);
 			}
-			var slicer = where == null ? new List<CubeMember[]>() : ToSet(where(context));
-			Evaluate(result, slicer.SelectMany(t => t).ToList());
+			var slicer = where == null ? null : ToSet(where(context));
+			Evaluate(result, slicer);
 			return result;
 		}
 
@@ -563,9 +563,11 @@ namespace Microsoft.AnalysisServices.AdomdClient
 				sliced.All(g => g.Any(m => m.IsSelfOrAncestorOf(row.Members[g.Key])))).ToList();
 		}
 
-		private static void Evaluate(MdxResult result, List<CubeMember> slicer)
+		private static void Evaluate(MdxResult result, List<CubeMember[]> where)
 		{
 			CubeDef cube = result.Cube;
+			List<CubeMember> slicer = where == null ? new List<CubeMember>() : where.SelectMany(t => t).ToList();
+			bool noSlice = where != null && where.Count == 0;
 			int[] sizes = result.Axes.Select(a => a.Tuples.Count).ToArray();
 			int count = sizes.Aggregate(1, (a, b) => a * b);
 			var values = new object[count];
@@ -575,12 +577,17 @@ namespace Microsoft.AnalysisServices.AdomdClient
 				var members = new List<CubeMember>();
 				for (int a = 0, rest = ordinal; a < sizes.Length; rest /= sizes[a], a++)
 					members.AddRange(result.Axes[a].Tuples[rest % sizes[a]]);
-				List<FactRow> rows = Rows(cube, members, slicer);
+				List<FactRow> rows = noSlice ? new List<FactRow>() : Rows(cube, members, slicer);
 				members.AddRange(slicer);
 				if (result.Drillthrough)
 				{
 					result.DrillthroughRows = rows;
 					return;
+				}
+				if (noSlice)
+				{
+					formats[ordinal] = "";
+					continue;
 				}
 				Func<Measure, double?> sum = measure =>
 				{
