@@ -13,7 +13,7 @@ namespace Evnono.Tests
 	/// <summary>
 	/// The page the viewer tests request (tests/site/web.config maps Viewer.aspx to it). It creates the viewer behind
 	/// the licence check with a template licence (a trial one with ?trial=1) and joins it to a form as a page would.
-	/// ?mode=ReadOnly, ?source=cube file, ?timeout=seconds and ?on=handler,... set the viewer up for a test.
+	/// ?mode=ReadOnly, ?source=cube file, ?timeout=seconds, ?culture=name and ?on=handler,... set the viewer up for a test.
 	/// </summary>
 	public class ViewerPage : Page
 	{
@@ -54,6 +54,8 @@ namespace Evnono.Tests
 				viewer.ViewMode = BIViewerMode.ReadOnly;
 			if (Request.QueryString["timeout"] != null)
 				viewer.RenderTimeoutSeconds = int.Parse(Request.QueryString["timeout"]);
+			if (Request.QueryString["culture"] != null)
+				Culture = Request.QueryString["culture"];
 			if (Request.QueryString["settings"] != null)
 				viewer.SettingsXml = Request.QueryString["settings"];
 			string handlers = "," + Request.QueryString["on"] + ",";
@@ -65,6 +67,8 @@ namespace Evnono.Tests
 				viewer.PreQuery += (s, e) => e.Filters.Add(new MDXFilter("[Product].[Product]", MDXFilterOperator.BeginsWith, "Acc") { HierarchyLevelName = "[Category]" });
 			if (handlers.Contains(",cell,"))
 				viewer.CellRender += (s, e) => e.CellText = "(" + e.CellFormattedValue + (e.MeasureTupleUniqueName == null ? "" : " " + e.MeasureTupleUniqueName) + ")";
+			if (handlers.Contains(",throw,"))
+				viewer.CellRender += (s, e) => { throw new InvalidOperationException("The cell handler failed."); };
 			if (handlers.Contains(",end,"))
 				viewer.RenderEnd += (s, e) => Response.AppendHeader("X-Render-End", Server.UrlEncode(viewer.SettingsXml));
 			if (handlers.Contains(",timeout,"))

@@ -50,8 +50,38 @@ namespace Evnono.Tests
 				" ON ROWS FROM [Sales] WHERE { ( Filter( [Date].[Year].CHILDREN, Instr( [Date].[Year].currentmember.Properties( 'Member_Caption' ), '20' ) = 1 ) ) }",
 				Mdx(viewer, twoRows));
 
+			// A cube named without brackets is still quoted as one identifier.
+			Assert.EndsWith(" ON PAGES FROM [Sales]", Mdx(viewer, ViewerTests.ProductsByRegion.Replace("[Sales]", "Sales")));
+
 			viewer.PreQuery += (s, e) => e.CancelQuery = true;
 			Assert.Equal("", Mdx(viewer, ViewerTests.ProductsByRegion));
+		}
+
+		[Fact]
+		public void QueryTablesCarryEveryTupleAndMeasure()
+		{
+			BIViewer viewer = ViewerPage.CreateBehindLicence(false);
+			object query = Activator.CreateInstance(typeof(BIViewer).Assembly.GetType("App.CubeExplorer.QueryBuilder"), viewer);
+			string settings = "<BIViewerSettings><Cube id=\"[Sales]\" /><Columns><Dimension id=\"[Date].[Year]\" /></Columns><Rows><Dimension id=\"[Product].[Product]\" /><Dimension id=\"[Region].[Region]\" /></Rows>" +
+				"<Measures><Measure id=\"[Measures].[Amount]\" /><Measure id=\"[Measures].[Quantity]\" /></Measures></BIViewerSettings>";
+			viewer.ConnectionString = "Data Source=" + Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../example/Sales.cube.xml"));
+			Call(query, "LoadSettings", settings);
+			string mdx = (string)Call(query, "BuildQuery");
+
+			string html = (string)Call(query, "ExecuteHtml", mdx);
+			Assert.Contains("<th class=\"OVTableColHeadCell\">Sales Amount / 2023</th><th class=\"OVTableColHeadCell\">Sales Amount / 2024</th>" +
+				"<th class=\"OVTableColHeadCell\">Order Quantity / 2023</th><th class=\"OVTableColHeadCell\">Order Quantity / 2024</th>", html);
+			Assert.Contains("<td class=\"OVTableRowHeadCell\">Bikes / North</td><td class=\"OVTableCell\">6,000.00</td><td class=\"OVTableCell\">4,500.00</td>" +
+				"<td class=\"OVTableCell\">7</td><td class=\"OVTableCell\">6</td>", html);
+
+			string csv = (string)Call(query, "BuildCsv", mdx);
+			Assert.Contains("\"Sales Amount / 2023\",\"Sales Amount / 2024\",\"Order Quantity / 2023\",\"Order Quantity / 2024\"\r\n\"Bikes / North\",\"6,000.00\",", csv);
+
+			// Captions and values are encoded for the page, and quoted for the file.
+			viewer.ConnectionString = "Data Source=" + Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../Shops.cube.xml"));
+			string shops = "SELECT { [Measures].[Margin] } ON COLUMNS, [Shop].[Shop].CHILDREN ON ROWS FROM [Shops]";
+			Assert.Contains(">Smith &amp; &quot;Sons&quot;</td>", (string)Call(query, "ExecuteHtml", shops));
+			Assert.Contains("\"Smith & \"\"Sons\"\"\",\"7.25\"", (string)Call(query, "BuildCsv", shops));
 		}
 
 		[Fact]

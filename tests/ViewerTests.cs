@@ -49,6 +49,13 @@ namespace Evnono.Tests
 			"<BIViewerSettings><Cube id=\"[Sales]\" /><Options drillthrough=\"true\" /><Rows><Dimension id=\"[Product].[Product]\"><Item id=\"[Product].[Product].&amp;[Locks]\" /></Dimension></Rows>" +
 			"<Measures><Measure id=\"[Measures].[Amount]\" /></Measures></BIViewerSettings>";
 
+		// A cube whose names hold apostrophes, markup characters, accents and capital letters (tests/Shops.cube.xml).
+		private const string Shops = "source=../Shops.cube.xml";
+
+		private const string ShopsByRegion =
+			"<BIViewerSettings><Cube id=\"[Shops]\" /><Rows showEmpty=\"False\"><Dimension id=\"[Shop].[Shop]\" /><Dimension id=\"[City].[REGION]\" /></Rows>" +
+			"<Measures><Measure id=\"[Measures].[Margin]\" /></Measures></BIViewerSettings>";
+
 		private static string Cells(string html)
 		{
 			return string.Join(" ", Regex.Matches(html, "class=\"OVTableCell\"[^>]*>([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value));
@@ -84,6 +91,7 @@ namespace Evnono.Tests
 			Assert.StartsWith("'{measures:[{measure:{UniqueName:\"[Measures].[Amount]\",Caption:\"Sales Amount\"", json);
 			Assert.Contains("{hierarchy:{UniqueName:\"[Product].[Product]\",Caption:\"Product\",Description:\"Categories and subcategories\",LevelUniqueName:\"[Product].[Product].[Category]\",LevelCount:\"3\"}}", json);
 			Assert.DoesNotContain("{dimension:{UniqueName:\"[Measures]\"", json);
+			Assert.Contains("{measure:{UniqueName:\"[Measures].[Margin]\",Caption:\"Owner\\'s Margin\"", Callback("CubeData~[Shops]", Shops));
 			Assert.Equal("No access to [Sales]", Callback("CubeData~[Sales]", "on=refuseCube"));
 		}
 
@@ -97,6 +105,8 @@ namespace Evnono.Tests
 			string filtered = Callback("Kpi~[Sales]~" + "<Filters><Filter hierarchy=\"[Product].[Product]\" operator=\"Equal\" expression=\"[Product].[Product].&amp;[Bikes]\" /></Filters>");
 			Assert.Contains("Value:\"44,550.00\"", filtered);
 			Assert.Equal("{kpis:[]}", Callback("Kpi~[Sales]~<Filters />", "on=cancel"));
+			// A status graphic the viewer has no images for leaves the KPI without a status image.
+			Assert.Matches("\\{kpi:\\{Name:\"Share\",Value:\"19.75\",Goal:\"30.00\",.*StatusImageUrl:\"\",TrendImageUrl:\"/WebResource.axd", Callback("Kpi~[Shops]~<Filters />", Shops));
 		}
 
 		[Fact]
@@ -108,6 +118,10 @@ namespace Evnono.Tests
 			Assert.Contains("OLAPViewer.drillDown(this, '[Product].[Product].&amp;[Bikes]','[Product]','[Product].[Product]');", html);
 			Assert.Equal("10,500.00 15,300.00 18,750.00 470.00 660.00 355.00 440.00 330.00 715.00", Cells(html));
 			Assert.Contains("tuple=\"[Region].[Region]=[Region].[Region].&amp;[North]|[Product].[Product]=[Product].[Product].&amp;[Bikes]|[Measures]=[Measures].[Amount]\"", html);
+
+			string shops = Callback(Command("RunXmlQuery", ShopsByRegion), Shops);
+			Assert.Contains(">Shop / REGION\u00a0</th>", shops);
+			Assert.Contains("onclick=\"OLAPViewer.drillDown(this, '[Shop].[Shop].&amp;[O\\&#39;Neil]','[Shop]','[Shop].[Shop]');\" levelcaption=\"Owner &amp; Partner\"", shops);
 		}
 
 		[Fact]
@@ -126,6 +140,10 @@ namespace Evnono.Tests
 			string twoRegions = Products.Replace("</BIViewerSettings>",
 				"<Filters><Filter hierarchy=\"[Region].[Region]\" operator=\"Not Equal\" expression=\"[Region].[Region].&amp;[North]\" /></Filters></BIViewerSettings>");
 			Assert.Equal("34,050.00 1,015.00 1,045.00", Cells(Callback(Command("RunXmlQuery", twoRegions))));
+
+			// Two slicer filters narrow together: South and West in 2024.
+			string twoFilters = twoRegions.Replace("</Filters>", "<Filter hierarchy=\"[Date].[Year]\" operator=\"Equal\" expression=\"[Date].[Year].&amp;[2024]\" /></Filters>");
+			Assert.Equal("20,250.00 320.00 495.00", Cells(Callback(Command("RunXmlQuery", twoFilters))));
 
 			// A slicer set that holds no region leaves no cell.
 			string noRegion = Products.Replace("</BIViewerSettings>",
@@ -152,6 +170,10 @@ namespace Evnono.Tests
 			Assert.Contains(">Sales Amount</th>", html);
 			Assert.Equal(6, Regex.Matches(html, "<tr").Count);
 			Assert.Contains("<td>Locks</td><td>North</td><td>2023</td>", Regex.Replace(html, "\\s+", ""));
+
+			string zurich = ShopsByRegion.Replace("<Dimension id=\"[Shop].[Shop]\" />", "").Replace("<Rows showEmpty=\"False\">", "<Options drillthrough=\"true\" /><Rows>")
+				.Replace("<Dimension id=\"[City].[REGION]\" />", "<Dimension id=\"[City].[REGION]\"><Item id=\"[City].[REGION].&amp;[Zürich]\" /></Dimension>");
+			Assert.Contains(">Région</th>", Callback(Command("Drillthrough", zurich), Shops));
 		}
 
 		[Fact]
@@ -176,6 +198,15 @@ namespace Evnono.Tests
 			Assert.StartsWith("<div class=\"NChart\"", html);
 			Assert.Contains("height:300px;width:400px", html);
 			Assert.Contains(points, html);
+		}
+
+		[Fact]
+		public void ChartReadsTheCellsWhateverTheServerCulture()
+		{
+			string regions = ShopsByRegion.Replace("<Dimension id=\"[Shop].[Shop]\" />", "");
+			string html = Callback(Command("Chart", regions, "~pie~400~300~Columns~Pie~0~0"), Shops + "&culture=de-DE");
+			Assert.Contains("<td>12.5</td></tr>", html);
+			Assert.Contains("<td>7.25</td></tr>", html);
 		}
 
 		[Fact]
@@ -212,6 +243,7 @@ namespace Evnono.Tests
 			Assert.StartsWith("<b>Message:</b><br>Could not load settings xml.<br>", html);
 			Assert.StartsWith("<b>Message:</b><br>A connection cannot be made to the cube file", Callback("CubeData~[Sales]", "source=missing.cube.xml"));
 			Assert.StartsWith("<b>Message:</b><br>A connection cannot be made to the cube file", Callback(Command("RunXmlQuery", Products), "source=missing.cube.xml"));
+			Assert.StartsWith("<b>Message:</b>", Callback(Command("ExportPDF", Products), "source=missing.cube.xml"));
 		}
 
 		[Fact]
@@ -223,6 +255,9 @@ namespace Evnono.Tests
 
 			Response excel = CallbackResponse(Command("ExportExcel", ProductsByRegion), "on=cell");
 			Assert.Contains(">(10,500.00 [Measures].[Amount])</td>", excel.Text);
+			string failed = Callback(Command("RunXmlQuery", ProductsByRegion), "on=throw");
+			Assert.StartsWith("<b>Message:</b>", failed);
+			Assert.Contains("The cell handler failed.", failed);
 
 			string stopped = Callback(Command("RunXmlQuery", ProductsByRegion), "on=timeout&timeout=0");
 			Assert.Contains("<td class=\"ErrorMsg\" colspan=\"4\">Stopped by the handler.</td>", stopped);

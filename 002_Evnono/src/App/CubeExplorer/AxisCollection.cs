@@ -38,6 +38,7 @@ namespace App.CubeExplorer
                     AxisDimension curFilter = new AxisDimension(Owner, nodes[i]);
                     this.List.Add(curFilter);
                 }
+                retCode = true;
             }
             catch
             {
@@ -57,7 +58,7 @@ namespace App.CubeExplorer
                 System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
                 xDoc.LoadXml(filterXml);
                 System.Xml.XmlNodeList nodes = xDoc.SelectNodes("Filters/Filter");
-                this.AddNodes(nodes);
+                retCode = this.AddNodes(nodes);
             }
             catch
             {

@@ -92,9 +92,9 @@ namespace App.CubeExplorer
                                 using (HtmlTextWriter tw = new HtmlTextWriter(sw))
                                 {
                                     gridview.RenderControl(tw);
-                                    ASCIIEncoding asciiEncoding = new ASCIIEncoding();
+                                    Encoding encoding = sw.Encoding;
                                     sw.Flush();
-                                    htmlResult = asciiEncoding.GetString(ms.ToArray());
+                                    htmlResult = encoding.GetString(ms.ToArray());
                                 }
                             }
                         }
@@ -150,7 +150,8 @@ namespace App.CubeExplorer
     
                         DateTime dtrender = DateTime.Now;
 
-                        sbres.Append(TransformToHtml(reader, includeHeadTags, includeCellDetail));
+                        using (reader)
+                            sbres.Append(TransformToHtml(reader, includeHeadTags, includeCellDetail));
 
                         renderTime = DateTime.Now - dtrender;
 
@@ -218,6 +219,7 @@ namespace App.CubeExplorer
                     }
                     catch
                     {
+                        throw;
                     }
 
                     ext.EndRenderMonitor();
@@ -261,6 +263,7 @@ namespace App.CubeExplorer
             }
             catch (Exception)
             {
+                throw;
             }
             return rpt;
         }
@@ -297,6 +300,7 @@ namespace App.CubeExplorer
                     }
                     catch
                     {
+                        throw;
                     }
 
                     fullResult = writer.GetStringBuilder().ToString();

@@ -306,9 +306,8 @@ namespace App.CubeExplorer
                     double dataPointValue = 0;
                     if (valueNode != null)
                     {
-                        // Double.Parse uses the current culture. A value the server wrote with a
-                        // different decimal separator would throw and stop the loop.
-                        dataPointValue = Double.Parse(valueNode.InnerText);
+                        // The server writes cell values with the invariant culture.
+                        dataPointValue = Double.Parse(valueNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     pieSeries.AddDataPoint(new NDataPoint(dataPointValue, categoryName,new Nevron.GraphicsCore.NColorFillStyle(colorList[index])));
                 
@@ -452,11 +451,11 @@ namespace App.CubeExplorer
 
                     
                     
-                    // The loop stops once i passes rowProcessedInBar. No 15-item cap applies here,
+                    // The loop stops once i reaches rowProcessedInBar. No 15-item cap applies here,
                     // because bars use a single fill colour.
                     for (int i = 0; i < columnNotationList.Count; i++)
                     {
-                        if (i > rowProcessedInBar)
+                        if (i >= rowProcessedInBar)
                         {
                             break;
                         }
@@ -505,7 +504,7 @@ namespace App.CubeExplorer
                         double dataPointValue = 0;
                         if (valueNode != null)
                         {
-                            dataPointValue = Double.Parse(valueNode.InnerText);
+                            dataPointValue = Double.Parse(valueNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         barSeries.AddDataPoint(new NDataPoint(dataPointValue));
                     }
@@ -640,7 +639,7 @@ namespace App.CubeExplorer
                     {
 
                         // Skipped tuples still use up an index, as in the pie chart.
-                        if (index > rowProcessedInLine)
+                        if (index >= rowProcessedInLine)
                             break;
 
                         System.Xml.XmlNode singleNotation = rowAndColumnToProcess[index];
@@ -704,7 +703,7 @@ namespace App.CubeExplorer
                         double dataPointValue = 0;
                         if (valueNode != null)
                         {
-                            dataPointValue = Double.Parse(valueNode.InnerText);
+                            dataPointValue = Double.Parse(valueNode.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                         }
 
 

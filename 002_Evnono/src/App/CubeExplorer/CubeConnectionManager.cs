@@ -136,6 +136,7 @@ namespace App.CubeExplorer
                         if (!cube.Name.StartsWith("$"))
                         {
                             cubename = cube.Name;
+                            break;
                         }
                     }
                     cn.Close(false);
@@ -197,7 +198,7 @@ namespace App.CubeExplorer
                     }
                     cn.Close(false);
                 }
-                mdxdata = "'" + kpisArray + "'";
+                mdxdata = "'" + ScriptString(kpisArray) + "'";
             }
             catch
             {
@@ -235,7 +236,7 @@ namespace App.CubeExplorer
                     }
                     cn.Close(false);
                 }
-                mdxdata = String.Format(CultureInfo.InvariantCulture, "'{0}', '{1}'", measures, dimensions);
+                mdxdata = String.Format(CultureInfo.InvariantCulture, "'{0}', '{1}'", ScriptString(measures), ScriptString(dimensions));
             }
             catch
             {
@@ -332,7 +333,7 @@ namespace App.CubeExplorer
                     }
                     else
                     {
-                        mdx = "WITH MEMBER [LevelName] AS " + level_unique_name + ".FirstChild.Level.UniqueName SELECT [LevelName] ON 0 FROM " + cube_name;
+                        mdx = "WITH MEMBER [LevelName] AS " + level_unique_name + ".FirstChild.Level.UniqueName SELECT [LevelName] ON 0 FROM " + QueryBuilder.QuoteName(cube_name);
                         using (AdomdCommand cmd = new AdomdCommand(mdx, cn))
                         {
                             using (AdomdDataReader reader = cmd.ExecuteReader())
@@ -375,7 +376,7 @@ namespace App.CubeExplorer
                     else
                         mdx += levels_count == 1 ? level_unique_name + ".ALLMEMBERS" : level_unique_name + ".CHILDREN";
                     
-                    mdx += " SELECT [LevelMembers] DIMENSION PROPERTIES MEMBER_NAME, MEMBER_TYPE, MEMBER_CAPTION, MEMBER_UNIQUE_NAME ON 0, {} ON 1 FROM " + cube_name;
+                    mdx += " SELECT [LevelMembers] DIMENSION PROPERTIES MEMBER_NAME, MEMBER_TYPE, MEMBER_CAPTION, MEMBER_UNIQUE_NAME ON 0, {} ON 1 FROM " + QueryBuilder.QuoteName(cube_name);
 
                     sb.Append("{members:[");
 
@@ -420,10 +421,18 @@ namespace App.CubeExplorer
             }
             catch
             {
-                return "{members:[]}";
+                throw;
             }
 
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// Escapes a literal's backslashes and apostrophes for the single-quoted script string that carries it.
+        /// </summary>
+        internal static string ScriptString(string literal)
+        {
+            return literal.Replace(@"\", @"\\").Replace("'", @"\'");
         }
 
         public string MeasuresToJson(MeasureCollection measures)

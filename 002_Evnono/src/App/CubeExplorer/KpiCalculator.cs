@@ -55,6 +55,11 @@ namespace App.CubeExplorer
         private string GetStatusImageUrl(Evnono.Web.BIViewer bivCtrl, string KpiType, double kpiNumberValue)
         {
             KpiImageInfo kpiType = (KpiImageInfo)KpiTypeTable[KpiType];
+            if (kpiType == null)
+            {
+                // A graphic with no images of its own gets none.
+                return String.Empty;
+            }
 
             int i = (int) Math.Round(kpiType.FrameCount * (kpiNumberValue + 1) / 2);
             if (i < 0)

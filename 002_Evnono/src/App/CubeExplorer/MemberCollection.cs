@@ -27,10 +27,14 @@ namespace App.CubeExplorer
 
             try
             {
+                retVal = true;
                 for (int filterNum = 0; filterNum < xmlNodeList.Count; filterNum++)
                 {
                     Member2 newMember = new Member2( this._query, xmlNodeList[filterNum] );
-                    base.List.Add(newMember);
+                    if (newMember.UniqueName != null)
+                        base.List.Add(newMember);
+                    else
+                        retVal = false;
                 }
 
             }
@@ -58,7 +62,7 @@ namespace App.CubeExplorer
 
                 XmlNodeList xmlFilterNodes = xmlDocument.SelectNodes("Filters/Filter");
 
-                LoadMembers(xmlFilterNodes);
+                retVal = LoadMembers(xmlFilterNodes);
 
             }
             catch

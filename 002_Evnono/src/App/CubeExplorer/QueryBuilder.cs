@@ -9,6 +9,7 @@ using System.Text;
 using System.Resources;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Windows.Forms.Design;
 using System.Xml;
 
@@ -272,7 +273,7 @@ namespace App.CubeExplorer
                 }
                 else
                 {
-                    mdxAxisColumns += " ADDCALCULATEDMEMBERS ( { " + currentDim + ".CHILDREN } ) ";
+                    mdxAxisColumns += " ADDCALCULATEDMEMBERS ( { " + QuoteName(currentDim) + ".CHILDREN } ) ";
                 }
                 if (i + 1 < this.ColumnsAxis.Count)
                 {
@@ -321,7 +322,7 @@ namespace App.CubeExplorer
                 }
                 else
                 {
-                    mdxAxisRows += " ADDCALCULATEDMEMBERS ( { " + currentDim + ".CHILDREN } ) ";
+                    mdxAxisRows += " ADDCALCULATEDMEMBERS ( { " + QuoteName(currentDim) + ".CHILDREN } ) ";
                 }
                 if (i + 1 < this.RowsAxis.Count)
                 {
@@ -336,7 +337,7 @@ namespace App.CubeExplorer
             mdxAxisMeasures += " { ";
             for (int i = 0; i < this.Measures.Count; i++)
             {
-                mdxAxisMeasures += this.Measures[i];
+                mdxAxisMeasures += QuoteName(this.Measures[i]);
                 if (i + 1 < this.Measures.Count)
                 {
                     mdxAxisMeasures += ", ";
@@ -363,7 +364,7 @@ namespace App.CubeExplorer
             {
                 mdxQuery.Append("SELECT " +
                     mdxAxisMeasures +
-                    " ON COLUMNS FROM " + this.CubeName + mdxFilters);
+                    " ON COLUMNS FROM " + QuoteName(this.CubeName) + mdxFilters);
             }
             else if (numColumnDims == 0 || numRowDims == 0)
             {
@@ -373,7 +374,7 @@ namespace App.CubeExplorer
                         emptyColumnStart + mdxAxisColumns + " DIMENSION PROPERTIES MEMBER_TYPE ON COLUMNS, " +
                         emptyRowStart + "{ " + mdxAxisMeasures +
                         " } DIMENSION PROPERTIES MEMBER_TYPE, DIMENSION_UNIQUE_NAME, HIERARCHY_UNIQUE_NAME, LEVEL_NUMBER, LEVEL_UNIQUE_NAME, CHILDREN_CARDINALITY ON ROWS FROM " +
-                        this.CubeName + mdxFilters);
+                        QuoteName(this.CubeName) + mdxFilters);
                 }
                 else
                 {
@@ -382,7 +383,7 @@ namespace App.CubeExplorer
                         " } DIMENSION PROPERTIES MEMBER_TYPE ON COLUMNS, " +
                         emptyRowStart + mdxAxisRows +
                         " DIMENSION PROPERTIES MEMBER_TYPE, DIMENSION_UNIQUE_NAME, HIERARCHY_UNIQUE_NAME, LEVEL_NUMBER, LEVEL_UNIQUE_NAME, CHILDREN_CARDINALITY ON ROWS FROM " +
-                        this.CubeName + mdxFilters);
+                        QuoteName(this.CubeName) + mdxFilters);
                 }
             }
             else
@@ -391,9 +392,22 @@ namespace App.CubeExplorer
                     emptyColumnStart + mdxAxisColumns + " DIMENSION PROPERTIES MEMBER_TYPE ON COLUMNS, " +
                     emptyRowStart + mdxAxisRows +
                     " DIMENSION PROPERTIES MEMBER_TYPE, DIMENSION_UNIQUE_NAME, HIERARCHY_UNIQUE_NAME, LEVEL_NUMBER, LEVEL_UNIQUE_NAME, CHILDREN_CARDINALITY ON ROWS, " +
-                    mdxAxisMeasures + " ON PAGES FROM " + this.CubeName + mdxFilters);
+                    mdxAxisMeasures + " ON PAGES FROM " + QuoteName(this.CubeName) + mdxFilters);
             }
             return mdxQuery.ToString();
+        }
+
+        /// <summary>
+        /// Quotes an identifier from the settings for the MDX text: a unique name made only of bracketed
+        /// parts stays as it is, any other text becomes one bracketed part with its ']' doubled.
+        /// </summary>
+        internal static string QuoteName(string name)
+        {
+            if (Regex.IsMatch(name, @"^\[(?:[^\]]|\]\])*\](?:\.\[(?:[^\]]|\]\])*\])*$"))
+            {
+                return name;
+            }
+            return "[" + name.Replace("]", "]]") + "]";
         }
 
         #region Query Methods
@@ -432,7 +446,7 @@ namespace App.CubeExplorer
             {
                 foreach (DataColumn dc in dt.Columns)
                 {
-                    sb.Append(",\"" + dc.ColumnName + "\"");
+                    sb.Append(",\"" + System.Web.HttpUtility.HtmlDecode(dc.Caption).Replace("\"", "\"\"") + "\"");
                 }
                 sb.Remove(0, 1).Append("\r\n");
 
@@ -441,7 +455,7 @@ namespace App.CubeExplorer
                     object[] items = dr.ItemArray;
                     foreach (object value in items)
                     {
-                        sb.Append("\"" + value.ToString() + "\",");
+                        sb.Append("\"" + value.ToString().Replace("\"", "\"\"") + "\",");
                     }
                     sb.Remove(sb.Length - 1, 1).Append("\r\n");
                 }
@@ -498,7 +512,7 @@ namespace App.CubeExplorer
                     string valueString = String.Empty;
                     for (int x = 0; x < values.Length; x++)
                     {
-                        valueString = values[x].ToString();
+                        valueString = System.Web.HttpUtility.HtmlEncode(values[x].ToString());
                         if (valueString.Length == 0)
                         {
                             // fix for mozilla
@@ -545,12 +559,19 @@ namespace App.CubeExplorer
             dc.Caption = String.Format(CultureInfo.InvariantCulture, "&nbsp;");
             dt.Columns.Add(dc);
 
+            // A third axis (the measures, when both other axes hold hierarchies) repeats the columns for each of its positions.
+            int pageCount = axesCount > 2 ? cellSet.Axes[2].Positions.Count : 1;
+
             //Add the captions of the first axis to define the columns
-            for (int i = 0; i <= cellSet.Axes[0].Positions.Count - 1; i++)
+            for (int p = 0; p < pageCount; p++)
             {
-                dc = new DataColumn("Column" + (c++).ToString(CultureInfo.InvariantCulture));
-                dc.Caption = cellSet.Axes[0].Positions[i].Members[0].Caption.ToString(CultureInfo.InvariantCulture);
-                dt.Columns.Add(dc);
+                for (int i = 0; i <= cellSet.Axes[0].Positions.Count - 1; i++)
+                {
+                    dc = new DataColumn("Column" + (c++).ToString(CultureInfo.InvariantCulture));
+                    dc.Caption = System.Web.HttpUtility.HtmlEncode((axesCount > 2 ? TupleCaption(cellSet.Axes[2].Positions[p]) + " / " : String.Empty) +
+                        TupleCaption(cellSet.Axes[0].Positions[i]));
+                    dt.Columns.Add(dc);
+                }
             }
 
             //If there is only 1 axis, there are no rows.
@@ -577,18 +598,38 @@ namespace App.CubeExplorer
                 for (int j = 0; j <= rowCnt; j++)
                 {
                     dr = dt.NewRow();
-                    dr[0] = cellSet.Axes[1].Positions[j].Members[0].Caption.ToString(CultureInfo.InvariantCulture); ;
-                    for (int i = 0; i <= cellSet.Axes[0].Positions.Count - 1; i++)
+                    dr[0] = TupleCaption(cellSet.Axes[1].Positions[j]);
+                    for (int p = 0; p < pageCount; p++)
                     {
-                        coords[0] = cellSet.Axes[0].Positions[i].Ordinal;
-                        coords[1] = cellSet.Axes[1].Positions[j].Ordinal;
-                        Microsoft.AnalysisServices.AdomdClient.Cell cell = cellSet.Cells[coords];
-                        dr[i + 1] = cell.FormattedValue;
+                        for (int i = 0; i <= cellSet.Axes[0].Positions.Count - 1; i++)
+                        {
+                            coords[0] = cellSet.Axes[0].Positions[i].Ordinal;
+                            coords[1] = cellSet.Axes[1].Positions[j].Ordinal;
+                            if (axesCount > 2)
+                            {
+                                coords[2] = cellSet.Axes[2].Positions[p].Ordinal;
+                            }
+                            Microsoft.AnalysisServices.AdomdClient.Cell cell = cellSet.Cells[coords];
+                            dr[p * cellSet.Axes[0].Positions.Count + i + 1] = cell.FormattedValue;
+                        }
                     }
                     dt.Rows.Add(dr);
                 }
             }
             return dt;
+        }
+
+        /// <summary>
+        /// The captions of a tuple's members, joined with " / ".
+        /// </summary>
+        private static string TupleCaption(Position position)
+        {
+            string caption = String.Empty;
+            foreach (Microsoft.AnalysisServices.AdomdClient.Member member in position.Members)
+            {
+                caption += (caption.Length > 0 ? " / " : String.Empty) + member.Caption;
+            }
+            return caption;
         }
 
         #endregion

@@ -1235,6 +1235,7 @@ namespace Evnono.Web
 						this._license.Dispose();
 						this._license = null;
 					}
+					((IDisposable)this).Dispose();
 				}
 			}
 			this._disposed = true;         
@@ -2285,8 +2286,7 @@ namespace Evnono.Web
 							StreamWriter sw = new StreamWriter(ms);
 							HtmlTextWriter hwt = new HtmlTextWriter(sw);
 							this._ctlChart.RenderControl(hwt);
-							System.Text.ASCIIEncoding encoding = 
-								new System.Text.ASCIIEncoding();
+							System.Text.Encoding encoding = sw.Encoding;
 							sw.Flush();
 							_callbackResult = encoding.GetString(ms.ToArray());
 						}

@@ -131,7 +131,7 @@ namespace Evnono.Web
                 ContainerItemStyle myStyle = s as ContainerItemStyle;
                 if (myStyle != null)
                 {
-                    if (!myStyle.IsEmpty)
+                    if (!myStyle.IsEmpty || myStyle.HasViewStateKey("Padding"))
                     {
                         if (myStyle.HasViewStateKey("Padding")) this.Padding = myStyle.Padding;
                     }
@@ -165,6 +165,7 @@ namespace Evnono.Web
 		public override void Reset()
 		{
 			base.Reset();
+			ViewState.Remove("Padding");
 		}
 
     }

@@ -174,7 +174,7 @@ namespace Evnono.Web
         {
             get 
             {
-                return base.IsEmpty;
+                return base.IsEmpty && !HasViewState("Padding");
             }
         }
 
@@ -233,6 +233,7 @@ namespace Evnono.Web
         public override void Reset()
         {
             base.Reset();
+            ViewState.Remove("Padding");
         }
     }
 }

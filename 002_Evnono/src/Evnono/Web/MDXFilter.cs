@@ -68,10 +68,10 @@ namespace Evnono.Web
                     retVal = string.Format( "Filter( {0}, Instr( {1}.currentmember.Properties( 'Member_Caption' ), '{2}' )  = 1  )", filterParentSet, this._Hierarchy, expr );
                     break;
                 case MDXFilterOperator.Equal:
-                    retVal = "{ " + expr + " }";
+                    retVal = "{ " + this._Expression + " }";
                     break;
                 case MDXFilterOperator.NotEqual:
-                    retVal = "-{ " + expr + " }";
+                    retVal = "-{ " + this._Expression + " }";
                     break;
                 default:
                     break;

@@ -46,11 +46,14 @@ namespace Evnono.Web
             bool retCode = false;
             try
             {
+                retCode = true;
                 for (int i = 0; i < nodes.Count; i++)
                 {
                     MDXFilter curFilter = new MDXFilter();
-                    curFilter.LoadFromXml(nodes[i]);
-                    this.List.Add(curFilter);
+                    if (curFilter.LoadFromXml(nodes[i]))
+                        this.List.Add(curFilter);
+                    else
+                        retCode = false;
                 }
             }
             catch
@@ -70,7 +73,7 @@ namespace Evnono.Web
                 System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
                 xDoc.LoadXml(filterXml);
                 XmlNodeList nodes = xDoc.SelectNodes("Filters/Filter");
-                this.LoadNodes(nodes);
+                retCode = this.LoadNodes(nodes);
             }
             catch
             {
@@ -140,7 +143,6 @@ namespace Evnono.Web
                 if (!filter.IsApplied)
                 {
                     retColl.Add(filter);
-                    break;
                 }
             }
             return retColl;

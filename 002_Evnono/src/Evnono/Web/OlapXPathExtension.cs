@@ -95,7 +95,10 @@ namespace Evnono.Web
             
             // have to strip out the trailing ].[MEMBER_CAPTION] and the ]. Start
 
-            fullCaption = fullCaption.TrimEnd( "].[MEMBER_CAPTION]".ToCharArray() );
+            if( fullCaption.EndsWith( "].[MEMBER_CAPTION]" ) )
+            {
+                fullCaption = fullCaption.Substring( 0, fullCaption.Length - "].[MEMBER_CAPTION]".Length );
+            }
 
             fullCaption = fullCaption.TrimEnd("]".ToCharArray());
 
@@ -127,9 +130,18 @@ namespace Evnono.Web
 
             string drillImg = this._viewerControl.GetImageUrl( "icon_drilldown.gif" );
 
-            string drillOnclick = "OLAPViewer.drillDown(this, '" + this._viewerControl.Page.Server.HtmlEncode( memberUniqueName ) + "','" + this._viewerControl.Page.Server.HtmlEncode( dimensionUniqueName ) + "','" + this._viewerControl.Page.Server.HtmlEncode( hierarchyUniqueName ) + "');";
+            string drillOnclick = "OLAPViewer.drillDown(this, '" + this.ScriptArgument( memberUniqueName ) + "','" + this.ScriptArgument( dimensionUniqueName ) + "','" + this.ScriptArgument( hierarchyUniqueName ) + "');";
 
-            return string.Format( template, drillImg, drillOnclick, levelUniqueName );
+            return string.Format( template, drillImg, drillOnclick, this._viewerControl.Page.Server.HtmlEncode( levelUniqueName ) );
+        }
+
+        /// <summary>
+        /// A name for a single-quoted script string inside an HTML attribute: escaped for the script, then HTML
+        /// encoded for the attribute.
+        /// </summary>
+        private string ScriptArgument( string name )
+        {
+            return this._viewerControl.Page.Server.HtmlEncode( App.CubeExplorer.CubeConnectionManager.ScriptString( name ) );
         }
 
         public string RenderCell( string cellValue, string cellFormattedValue )

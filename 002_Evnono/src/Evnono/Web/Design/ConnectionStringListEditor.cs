@@ -33,9 +33,9 @@ namespace Evnono.Web.Design
 
             if (((_editorService != null)))
             {
+                ListBox list = new ListBox();
                 try
                 {
-                    ListBox list = new ListBox();
                     list.Click += new System.EventHandler(List_Click);
 
                     IWebApplication iwa = (IWebApplication)provider.GetService(typeof(IWebApplication));
@@ -69,6 +69,7 @@ namespace Evnono.Web.Design
                 }
                 finally
                 {
+                    list.Dispose();
                     _editorService = null;
                 }
             }
