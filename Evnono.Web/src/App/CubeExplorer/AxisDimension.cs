@@ -110,7 +110,7 @@ namespace App.CubeExplorer
             {
                 retStr.Append("ADDCALCULATEDMEMBERS ( { ");
 
-                foreach (Member2 member in this.MDXMembers)
+                foreach (MDXMember member in this.MDXMembers)
                 {
                     retStr.Append(member.ToString());
                 }

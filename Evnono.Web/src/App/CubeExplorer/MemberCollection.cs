@@ -14,11 +14,11 @@ namespace App.CubeExplorer
     internal class MemberCollection : CollectionBase
     {
 
-        private AxisDimension _query;
+        private AxisDimension _dimension;
 
-        internal MemberCollection(AxisDimension query)
+        internal MemberCollection(AxisDimension dimension)
         {
-            this._query = query;
+            this._dimension = dimension;
         }
 
         public bool LoadMembers(XmlNodeList xmlNodeList)
@@ -28,9 +28,9 @@ namespace App.CubeExplorer
             try
             {
                 retVal = true;
-                for (int filterNum = 0; filterNum < xmlNodeList.Count; filterNum++)
+                for (int memberNum = 0; memberNum < xmlNodeList.Count; memberNum++)
                 {
-                    Member2 newMember = new Member2( this._query, xmlNodeList[filterNum] );
+                    MDXMember newMember = new MDXMember( this._dimension, xmlNodeList[memberNum] );
                     if (newMember.UniqueName != null)
                         base.List.Add(newMember);
                     else
@@ -72,11 +72,11 @@ namespace App.CubeExplorer
             return retVal;
         }
 
-        public Member2 FindByUniqueName(string uniqueName)
+        public MDXMember FindByUniqueName(string uniqueName)
         {
-            Member2 retMember = null;
+            MDXMember retMember = null;
 
-            foreach (Member2 member in List)
+            foreach (MDXMember member in List)
             {
                 if (member.UniqueName == uniqueName)
                 {
@@ -92,7 +92,7 @@ namespace App.CubeExplorer
         {
             string mySetExpression = string.Empty;
 
-            foreach (Member2 member in List)
+            foreach (MDXMember member in List)
             {
                 mySetExpression += member.ToString() + ",";
             }
@@ -107,41 +107,41 @@ namespace App.CubeExplorer
         }
 
 
-        public int AddMember(Member2 value)
+        public int AddMember(MDXMember value)
         {
             return base.List.Add(value);
         }
 
-        public void InsertMember(int index, Member2 value)
+        public void InsertMember(int index, MDXMember value)
         {
             base.List.Insert(index, value);
         }
 
-        public void RemoveMember(Member2 value)
+        public void RemoveMember(MDXMember value)
         {
             base.List.Remove(value);
         }
 
-        public bool ContainsMember(Member2 value)
+        public bool ContainsMember(MDXMember value)
         {
             return base.List.Contains(value);
         }
 
-        public int IndexOfMember(Member2 value)
+        public int IndexOfMember(MDXMember value)
         {
             return base.List.IndexOf(value);
         }
 
-        public void CopyMembersTo(Member2[] array, int index)
+        public void CopyMembersTo(MDXMember[] array, int index)
         {
             base.List.CopyTo(array, index);
         }
 
-        public Member2 this[int index]
+        public MDXMember this[int index]
         {
             get
             {
-                return (Member2)base.List[index];
+                return (MDXMember)base.List[index];
             }
             set
             {

@@ -11,24 +11,24 @@ using System.Runtime.CompilerServices;
 
 namespace App.CubeExplorer
 {
-    internal class Member2
+    internal class MDXMember
     {
-        private AxisDimension _query;
+        private AxisDimension _dimension;
 
         private string _UniqueName;
 
-        internal Member2(AxisDimension query, string uniqueName)
+        internal MDXMember(AxisDimension dimension, string uniqueName)
         {
-            this._query = query;
+            this._dimension = dimension;
 
             this._UniqueName = uniqueName;
         }
 
-        internal Member2( AxisDimension query, XmlNode xmlLevelNode )
+        internal MDXMember( AxisDimension dimension, XmlNode xmlMemberNode )
         {
-            this._query = query;
+            this._dimension = dimension;
 
-            this.LoadFromNode(xmlLevelNode);
+            this.LoadFromNode(xmlMemberNode);
         }
 
         public bool LoadFromNode(XmlNode xmlNode)
