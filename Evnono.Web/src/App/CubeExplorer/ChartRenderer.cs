@@ -20,30 +20,30 @@ namespace App.CubeExplorer
         }
        
         /// <summary>
-        /// This opens a connection per call and runs the query built by da. The whole XML/A result
+        /// This opens a connection per call and runs the query it is given. The whole XML/A result
         /// is loaded into memory before the chart is built. The connection and command are disposed
         /// even when loading or drawing throws.
         /// </summary>
-        internal NChartControl RenderFromCube(QueryBuilder da, string connString, ChartType chartType, int width, int height, int rowProcessedInChart, ChartShowBy chartDataShow, string chartSubType, int threeDAngle, int threeDElavation)
+        internal NChartControl RenderFromCube(QueryBuilder query, string connString, ChartType chartType, int width, int height, int rowProcessedInChart, ChartShowBy chartDataShow, string chartSubType, int threeDAngle, int threeDElevation)
         {
             NChartControl chart = null;
 
             using (AdomdConnection conn = new AdomdConnection(connString))
             {
 
-                string cmd = da.BuildQuery();
+                string mdx = query.BuildQuery();
 
-                using (AdomdCommand adomdCommand = new AdomdCommand(cmd, conn))
+                using (AdomdCommand adomdCommand = new AdomdCommand(mdx, conn))
                 {
                     // The connection is opened only after the command exists. ExecuteXmlReader
                     // needs an open connection.
                     conn.Open();
-                    System.Xml.XmlReader r = adomdCommand.ExecuteXmlReader();
+                    System.Xml.XmlReader reader = adomdCommand.ExecuteXmlReader();
                     System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
                     // The document is fully loaded while the connection is still open, because the
                     // reader streams from it.
-                    xDoc.Load(r);
-                    chart = CreateChart(xDoc, chartType, width, height, rowProcessedInChart, chartDataShow, chartSubType, threeDAngle, threeDElavation);
+                    xDoc.Load(reader);
+                    chart = CreateChart(xDoc, chartType, width, height, rowProcessedInChart, chartDataShow, chartSubType, threeDAngle, threeDElevation);
                 }
             }
 
@@ -54,19 +54,19 @@ namespace App.CubeExplorer
         /// hides the default legend. It then hands off by chart type. An unknown type returns the
         /// control with no series.
         /// </summary>
-        internal NChartControl CreateChart(System.Xml.XmlDocument xDoc, ChartType chartType, int width, int height, int rowProcessedInChart, ChartShowBy chartDataShow, string chartSubType, int threeDAngle, int threeDElavation)
+        internal NChartControl CreateChart(System.Xml.XmlDocument xDoc, ChartType chartType, int width, int height, int rowProcessedInChart, ChartShowBy chartDataShow, string chartSubType, int threeDAngle, int threeDElevation)
         {
 
-            NChartControl testChartControl = new NChartControl();
+            NChartControl chartControl = new NChartControl();
             // Rendered chart images are written to this virtual folder under the application root.
             // The folder must exist and be writable.
-            testChartControl.ServerSettings.TemporaryFileSettings.VirtualTempDirectory = "~//BIViewerTemp";
-            testChartControl.Width = width;
-            testChartControl.Height = height;
+            chartControl.ServerSettings.TemporaryFileSettings.VirtualTempDirectory = "~//BIViewerTemp";
+            chartControl.Width = width;
+            chartControl.Height = height;
         
-            testChartControl.Settings.RenderDevice = RenderDevice.Agg;
-            testChartControl.BackgroundStyle.FillStyle = new NGradientFillStyle(GradientStyle.Horizontal, GradientVariant.Variant1, Color.LightSteelBlue, Color.White); ;
-            NLegend legend = testChartControl.Legends[0];
+            chartControl.Settings.RenderDevice = RenderDevice.Agg;
+            chartControl.BackgroundStyle.FillStyle = new NGradientFillStyle(GradientStyle.Horizontal, GradientVariant.Variant1, Color.LightSteelBlue, Color.White);
+            NLegend legend = chartControl.Legends[0];
             // The legend is hidden here, and the pie and bar charts leave it hidden. The line
             // chart reconfigures the same legend for its own series.
             legend.Visible= false;
@@ -74,28 +74,28 @@ namespace App.CubeExplorer
             switch (chartType)
             {
                 case ChartType.Pie:
-                    FillPieChart(xDoc, testChartControl, width, height, rowProcessedInChart, chartDataShow, chartSubType);
+                    FillPieChart(xDoc, chartControl, width, height, rowProcessedInChart, chartDataShow, chartSubType);
                     break;
 
                 case ChartType.Bar:
-                    FillBarChart(xDoc, testChartControl, width, height, rowProcessedInChart, threeDAngle, threeDElavation);
+                    FillBarChart(xDoc, chartControl, width, height, rowProcessedInChart, threeDAngle, threeDElevation);
                     break;
 
                 case ChartType.Line:
-                    FillLineChart(xDoc, testChartControl, width, height, rowProcessedInChart, chartDataShow);
+                    FillLineChart(xDoc, chartControl, width, height, rowProcessedInChart, chartDataShow);
                     break;
 
 
             }
            
-            return testChartControl;
+            return chartControl;
         }
         /// <summary>
         /// This draws one pie from the walked axis, with one slice per tuple up to
         /// rowProcessedInPie (capped at 15). Any failure while reading the XML leaves a partial or
         /// empty pie instead of throwing.
         /// </summary>
-        internal NChartControl FillPieChart(System.Xml.XmlDocument xDoc, NChartControl testChartControl, int width, int height, int rowProcessedInPie, ChartShowBy chartDataShow, string pieSubType)
+        internal NChartControl FillPieChart(System.Xml.XmlDocument xDoc, NChartControl chartControl, int width, int height, int rowProcessedInPie, ChartShowBy chartDataShow, string pieSubType)
         {
 
             // The cap is 15 because GetPalette returns exactly 15 colours and each slice is
@@ -105,16 +105,16 @@ namespace App.CubeExplorer
                 rowProcessedInPie = 15;
             }
 
-            testChartControl.Settings.EnableJittering = true;
-            testChartControl.Settings.JitteringSteps = 3;
+            chartControl.Settings.EnableJittering = true;
+            chartControl.Settings.JitteringSteps = 3;
 
-            testChartControl.Settings.RenderDevice = RenderDevice.Agg;
+            chartControl.Settings.RenderDevice = RenderDevice.Agg;
             
 
-            testChartControl.BackgroundStyle.FillStyle = new NHatchFillStyle(HatchStyle.DottedGrid, Color.White,Color.FromArgb(230,240,255));
+            chartControl.BackgroundStyle.FillStyle = new NHatchFillStyle(HatchStyle.DottedGrid, Color.White,Color.FromArgb(230,240,255));
          
             // The default chart is removed so that the pie chart added below is Charts[0].
-            testChartControl.Charts.Clear();
+            chartControl.Charts.Clear();
 
             try
             {
@@ -140,7 +140,7 @@ namespace App.CubeExplorer
                 rowAndColumnToProcess = chartDataShow == ChartShowBy.Columns ? notationAxis1 : notationAxis0;
                 
                 NPieChart pieChart = new NPieChart();
-                testChartControl.Charts.Add(pieChart);
+                chartControl.Charts.Add(pieChart);
 
                 // With BoundsMode.None, the 50 x 50 size below is used as given rather than fitted
                 // to the control.
@@ -199,7 +199,7 @@ namespace App.CubeExplorer
                     caption = caption + " - " + notationAxis2[0].SelectSingleNode("x:Member[1]/x:Caption[1]", mgr).InnerText;
                 }
 
-                NLabel header = testChartControl.Labels.AddHeader(caption);
+                NLabel header = chartControl.Labels.AddHeader(caption);
                 header.TextStyle.BackplaneStyle.Visible = false;
 
                 header.TextStyle.FontStyle.EmSize = new NLength(8);
@@ -207,7 +207,7 @@ namespace App.CubeExplorer
                 header.TextStyle.FillStyle = new Nevron.GraphicsCore.NColorFillStyle(Color.Navy);
                 header.TextStyle.ShadowStyle.Type = ShadowType.SinglePass;
                 header.Location = new Nevron.GraphicsCore.NPointL(new Nevron.GraphicsCore.NLength(2, Nevron.GraphicsCore.NRelativeUnit.ParentPercentage), new Nevron.GraphicsCore.NLength(2, Nevron.GraphicsCore.NRelativeUnit.ParentPercentage));
-                NLabel footer = testChartControl.Labels.AddFooter(DateTime.Now.ToString());
+                NLabel footer = chartControl.Labels.AddFooter(DateTime.Now.ToString());
                 footer.TextStyle.BackplaneStyle.Visible = false;
 
                 footer.TextStyle.FontStyle.EmSize = new NLength(6);
@@ -218,7 +218,7 @@ namespace App.CubeExplorer
                 // runs and adds zero-valued points for the tuples.
                 if (xDoc.SelectNodes("//x:CellData/x:Cell", mgr).Count==0)
                 {
-                    NLabel errorHeader = testChartControl.Labels.AddHeader("No data found");
+                    NLabel errorHeader = chartControl.Labels.AddHeader("No data found");
                     errorHeader.TextStyle.BackplaneStyle.Visible = false;
                     
                     errorHeader.TextStyle.FontStyle.EmSize = new NLength(15);
@@ -264,7 +264,7 @@ namespace App.CubeExplorer
                     {
                         if (captionNode.InnerText.Length > 15)
                         {
-                            categoryName += captionNode.InnerText.Substring(0, 15) + " "; ;
+                            categoryName += captionNode.InnerText.Substring(0, 15) + " ";
                         }
                         else
                         {
@@ -297,10 +297,10 @@ namespace App.CubeExplorer
                     // axis0 + axis1 * count0 + axis2 * count1 * count0. With 4 columns and 3 rows,
                     // column 2 of row 1 is 2 + 1 * 4 = 6. Only the first Axis2 slice is ever read,
                     // because axis2Index stays 0.
-                    int cellOridnal=axis0Index+axis1Index*(countNotationAxis0)+axis2Index*(countNotationAxis1*countNotationAxis0);
+                    int cellOrdinal=axis0Index+axis1Index*(countNotationAxis0)+axis2Index*(countNotationAxis1*countNotationAxis0);
 
                     //Search correct value with Cell Ordinal
-                    System.Xml.XmlNode valueNode = xDoc.SelectSingleNode("//x:CellData/x:Cell[@CellOrdinal='" + cellOridnal + "']/x:Value", mgr);
+                    System.Xml.XmlNode valueNode = xDoc.SelectSingleNode("//x:CellData/x:Cell[@CellOrdinal='" + cellOrdinal + "']/x:Value", mgr);
 
                     // Create a data point
                     double dataPointValue = 0;
@@ -320,7 +320,7 @@ namespace App.CubeExplorer
             {
             }
 
-            return testChartControl;
+            return chartControl;
 
         }
 
@@ -330,13 +330,13 @@ namespace App.CubeExplorer
         /// This draws one bar series per Axis1 tuple and one bar per Axis0 tuple. The Axis0 labels
         /// are added only while processing the first row, so that they are not repeated.
         /// </summary>
-        internal NChartControl FillBarChart(System.Xml.XmlDocument xDoc, NChartControl testChartControl, int width, int height, int rowProcessedInBar, int threeDAngle, int threeDElavation)
+        internal NChartControl FillBarChart(System.Xml.XmlDocument xDoc, NChartControl chartControl, int width, int height, int rowProcessedInBar, int threeDAngle, int threeDElevation)
         {
-            testChartControl.Settings.EnableJittering = true;
-            testChartControl.Settings.JitteringSteps = 3;
+            chartControl.Settings.EnableJittering = true;
+            chartControl.Settings.JitteringSteps = 3;
 
-            testChartControl.Settings.RenderDevice = RenderDevice.Agg;
-            testChartControl.BackgroundStyle.FillStyle = new NHatchFillStyle(HatchStyle.DottedGrid, Color.White, Color.FromArgb(230, 240, 255));
+            chartControl.Settings.RenderDevice = RenderDevice.Agg;
+            chartControl.BackgroundStyle.FillStyle = new NHatchFillStyle(HatchStyle.DottedGrid, Color.White, Color.FromArgb(230, 240, 255));
 
 
             try
@@ -345,16 +345,16 @@ namespace App.CubeExplorer
                 mgr.AddNamespace("x", "urn:schemas-microsoft-com:xml-analysis:mddataset");
                 // This reuses the default chart that the control creates, so the chart must not
                 // have been cleared before.
-                NChart chart = testChartControl.Charts[0];
+                NChart chart = chartControl.Charts[0];
 
                 chart.BoundsMode = BoundsMode.Fit;
 
                 // Turn off display of automatic labels on chart axis
                 chart.Axis(StandardAxis.PrimaryDimension).DimensionScale.AutoLabels = false;
                 chart.Axis(StandardAxis.PrimaryDimension).Labels.Clear();
-                // The parameter named threeDElavation goes to Rotation and threeDAngle goes to
+                // The parameter named threeDElevation goes to Rotation and threeDAngle goes to
                 // Elevation. Callers must pass their values in this order.
-                chart.Projection.Rotation = threeDElavation;
+                chart.Projection.Rotation = threeDElevation;
                 chart.Projection.Elevation = threeDAngle;
                 chart.Projection.Type = ProjectionType.Projection3d;
                 // Turn off display of automatic labels on chart dimension axis
@@ -384,7 +384,7 @@ namespace App.CubeExplorer
                     caption = notationAxis0[0].SelectSingleNode("x:Member[1]/x:Caption[1]", mgr).InnerText;
                     
                 }
-                NLabel header = testChartControl.Labels.AddHeader(caption);
+                NLabel header = chartControl.Labels.AddHeader(caption);
                 header.TextStyle.BackplaneStyle.Visible = false;
 
                 header.TextStyle.FontStyle.EmSize = new NLength(8);
@@ -392,7 +392,7 @@ namespace App.CubeExplorer
                 header.TextStyle.FillStyle = new Nevron.GraphicsCore.NColorFillStyle(Color.Navy);
                 header.TextStyle.ShadowStyle.Type = ShadowType.SinglePass;
                 header.Location = new Nevron.GraphicsCore.NPointL(new Nevron.GraphicsCore.NLength(2, Nevron.GraphicsCore.NRelativeUnit.ParentPercentage), new Nevron.GraphicsCore.NLength(2, Nevron.GraphicsCore.NRelativeUnit.ParentPercentage));
-                NLabel footer = testChartControl.Labels.AddFooter(DateTime.Now.ToString());
+                NLabel footer = chartControl.Labels.AddFooter(DateTime.Now.ToString());
                 footer.TextStyle.BackplaneStyle.Visible = false;
 
                 footer.TextStyle.FontStyle.EmSize = new NLength(6);
@@ -434,7 +434,7 @@ namespace App.CubeExplorer
                     {
                         if (captionNode.InnerText.Length > 15)
                         {
-                            categoryName += captionNode.InnerText.Substring(0, 15) + " "; ;
+                            categoryName += captionNode.InnerText.Substring(0, 15) + " ";
                         }
                         else
                         {
@@ -475,10 +475,10 @@ namespace App.CubeExplorer
                         // column label appears once. Skipped columns get no label in any row.
                         if (index == 0)
                         {
-                            System.Xml.XmlNodeList captionNodeListForAxi0 = columnNotation.SelectNodes("x:Member/x:Caption", mgr);
+                            System.Xml.XmlNodeList columnCaptionNodeList = columnNotation.SelectNodes("x:Member/x:Caption", mgr);
                             string categoryNameMemberCaption = string.Empty;
                             
-                            foreach (System.Xml.XmlNode captionNode in captionNodeListForAxi0)
+                            foreach (System.Xml.XmlNode captionNode in columnCaptionNodeList)
                             {
                                 // Unlike the row labels, these captions are not cut to 15
                                 // characters.
@@ -496,9 +496,9 @@ namespace App.CubeExplorer
                         // The ordinal uses the same row-major rule as the pie chart. Column i of
                         // row index is i + index * count0, so with 5 columns, column 3 of row 2 is
                         // 3 + 2 * 5 = 13.
-                        int cellOridnal = axis0Index + axis1Index * (countNotationAxis0) + axis2Index * (countNotationAxis1 * countNotationAxis0);
+                        int cellOrdinal = axis0Index + axis1Index * (countNotationAxis0) + axis2Index * (countNotationAxis1 * countNotationAxis0);
 
-                        System.Xml.XmlNode valueNode = xDoc.SelectSingleNode("//x:CellData/x:Cell[@CellOrdinal='" + cellOridnal + "']/x:Value", mgr);
+                        System.Xml.XmlNode valueNode = xDoc.SelectSingleNode("//x:CellData/x:Cell[@CellOrdinal='" + cellOrdinal + "']/x:Value", mgr);
 
                         // Create a data point
                         double dataPointValue = 0;
@@ -518,7 +518,7 @@ namespace App.CubeExplorer
             {
             }
 
-            return testChartControl;
+            return chartControl;
 
         }
 
@@ -526,7 +526,7 @@ namespace App.CubeExplorer
         /// This draws a single line series over the walked axis, with one point and one X label per
         /// kept tuple.
         /// </summary>
-        internal NChartControl FillLineChart(System.Xml.XmlDocument xDoc, NChartControl testChartControl, int width, int height, int rowProcessedInLine, ChartShowBy chartDataShow)
+        internal NChartControl FillLineChart(System.Xml.XmlDocument xDoc, NChartControl chartControl, int width, int height, int rowProcessedInLine, ChartShowBy chartDataShow)
         {
 
             // The limit is capped at 15 in the same way as the pie chart.
@@ -535,20 +535,20 @@ namespace App.CubeExplorer
                 rowProcessedInLine = 15;
             }
 
-            testChartControl.Settings.EnableJittering = true;
-            testChartControl.Settings.JitteringSteps = 3;
+            chartControl.Settings.EnableJittering = true;
+            chartControl.Settings.JitteringSteps = 3;
 
-            testChartControl.Settings.RenderDevice = RenderDevice.Agg;
+            chartControl.Settings.RenderDevice = RenderDevice.Agg;
 
             // The legend hidden in CreateChart is switched to series mode here. The series below
             // lists its data points in it.
-            testChartControl.Legends[0].Mode = Nevron.Chart.LegendMode.SeriesLegends;
-            testChartControl.BackgroundStyle.FillStyle = new NHatchFillStyle(HatchStyle.DottedGrid, Color.White, Color.FromArgb(230, 240, 255));
+            chartControl.Legends[0].Mode = Nevron.Chart.LegendMode.SeriesLegends;
+            chartControl.BackgroundStyle.FillStyle = new NHatchFillStyle(HatchStyle.DottedGrid, Color.White, Color.FromArgb(230, 240, 255));
             
 
             try
             {
-            NChart chart = testChartControl.Charts[0];
+            NChart chart = chartControl.Charts[0];
 
             chart.BoundsMode = BoundsMode.Fit;
             chart.Axis(StandardAxis.PrimaryY).NumericScale.RoundToTickMin = true;
@@ -573,7 +573,6 @@ namespace App.CubeExplorer
 
             int countNotationAxis2 = notationAxis2 != null ? notationAxis2.Count : 0; 
 
-            System.Xml.XmlNodeList notationOnAxis1 = xDoc.SelectNodes("//x:Axes/x:Axis[@name='Axis1']/x:Tuples/x:Tuple", mgr);
             Color[] colorList = GetPalette();
 
             System.Xml.XmlNodeList rowAndColumnToProcess = null;
@@ -582,29 +581,29 @@ namespace App.CubeExplorer
             rowAndColumnToProcess = chartDataShow == ChartShowBy.Columns ? notationAxis1 : notationAxis0;
             string caption = null;
 
-            NLineSeries column = (NLineSeries)chart.Series.Add(SeriesType.Line);
-            column.DataLabelStyle.Visible = false;
-            column.Legend.Mode = SeriesLegendMode.DataPoints;
-            column.Legend.DisplayOnLegend = testChartControl.Legends[0];
-              column.BorderStyle.Width = new Nevron.GraphicsCore.NLength(1F, Nevron.GraphicsCore.NGraphicsUnit.Pixel);
+            NLineSeries lineSeries = (NLineSeries)chart.Series.Add(SeriesType.Line);
+            lineSeries.DataLabelStyle.Visible = false;
+            lineSeries.Legend.Mode = SeriesLegendMode.DataPoints;
+            lineSeries.Legend.DisplayOnLegend = chartControl.Legends[0];
+              lineSeries.BorderStyle.Width = new Nevron.GraphicsCore.NLength(1F, Nevron.GraphicsCore.NGraphicsUnit.Pixel);
               
             // The whole line uses only the first palette colour.
-            column.BorderStyle.Color =colorList[0];
-            column.InflateMargins= true;
-            column.LineSegmentShape = LineSegmentShape.Line;
+            lineSeries.BorderStyle.Color =colorList[0];
+            lineSeries.InflateMargins= true;
+            lineSeries.LineSegmentShape = LineSegmentShape.Line;
 
             // Enable markers so that we can see individual points
-            column.MarkerStyle.Visible = true;
-            column.MarkerStyle.PointShape = PointShape.Hexagon;
-            column.MarkerStyle.Height = 1;
-            column.MarkerStyle.Width = 1;
-            column.MarkerStyle.BorderStyle.Color = Color.ForestGreen;
+            lineSeries.MarkerStyle.Visible = true;
+            lineSeries.MarkerStyle.PointShape = PointShape.Hexagon;
+            lineSeries.MarkerStyle.Height = 1;
+            lineSeries.MarkerStyle.Width = 1;
+            lineSeries.MarkerStyle.BorderStyle.Color = Color.ForestGreen;
 
             // Add a small shadow effect for the lines
-            column.ShadowStyle.Type = ShadowType.SinglePass;
-            column.ShadowStyle.Offset = new NPointL(new NLength(3, NGraphicsUnit.Pixel), new NLength(3, NGraphicsUnit.Pixel));
-            column.ShadowStyle.FadeLength = new NLength(5, NGraphicsUnit.Pixel);
-            column.ShadowStyle.Color = Color.FromArgb(55, 0, 0, 0);
+            lineSeries.ShadowStyle.Type = ShadowType.SinglePass;
+            lineSeries.ShadowStyle.Offset = new NPointL(new NLength(3, NGraphicsUnit.Pixel), new NLength(3, NGraphicsUnit.Pixel));
+            lineSeries.ShadowStyle.FadeLength = new NLength(5, NGraphicsUnit.Pixel);
+            lineSeries.ShadowStyle.Color = Color.FromArgb(55, 0, 0, 0);
             
 
             if (chartDataShow == ChartShowBy.Columns)
@@ -619,7 +618,7 @@ namespace App.CubeExplorer
             {
                 caption = caption + " - " + notationAxis2[0].SelectSingleNode("x:Member[1]/x:Caption[1]", mgr).InnerText;
             }
-            NLabel header = testChartControl.Labels.AddHeader(caption);
+            NLabel header = chartControl.Labels.AddHeader(caption);
             header.TextStyle.BackplaneStyle.Visible = false;
             
             header.TextStyle.FontStyle.EmSize = new NLength(8);
@@ -627,7 +626,7 @@ namespace App.CubeExplorer
             header.TextStyle.FillStyle = new Nevron.GraphicsCore.NColorFillStyle(Color.Navy);
             header.TextStyle.ShadowStyle.Type = ShadowType.SinglePass;
             header.Location = new Nevron.GraphicsCore.NPointL(new Nevron.GraphicsCore.NLength(2, Nevron.GraphicsCore.NRelativeUnit.ParentPercentage), new Nevron.GraphicsCore.NLength(2, Nevron.GraphicsCore.NRelativeUnit.ParentPercentage));
-            NLabel footer = testChartControl.Labels.AddFooter(DateTime.Now.ToString());
+            NLabel footer = chartControl.Labels.AddFooter(DateTime.Now.ToString());
             footer.TextStyle.BackplaneStyle.Visible = false;
 
             footer.TextStyle.FontStyle.EmSize = new NLength(6);
@@ -659,15 +658,15 @@ namespace App.CubeExplorer
 
                         System.Xml.XmlNodeList captionNodeList = singleNotation.SelectNodes("x:Member/x:Caption", mgr);
                         string categoryName = string.Empty;
-                        foreach (System.Xml.XmlNode tempCaption in captionNodeList)
+                        foreach (System.Xml.XmlNode captionNode in captionNodeList)
                         {
-                            if (tempCaption.InnerText.Length > 15)
+                            if (captionNode.InnerText.Length > 15)
                             {
-                                categoryName += tempCaption.InnerText.Substring(0, 15) + " "; ;
+                                categoryName += captionNode.InnerText.Substring(0, 15) + " ";
                             }
                             else
                             {
-                                categoryName += tempCaption.InnerText + " ";
+                                categoryName += captionNode.InnerText + " ";
                             }
                         }
 
@@ -694,10 +693,10 @@ namespace App.CubeExplorer
 
                         // The ordinal uses the same rule as the pie chart. Only Axis2 slice 0 is
                         // read, so a filtered query charts just its first slice.
-                        int cellOridnal = axis0Index + axis1Index * (countNotationAxis0) + axis2Index * (countNotationAxis1 * countNotationAxis0);
+                        int cellOrdinal = axis0Index + axis1Index * (countNotationAxis0) + axis2Index * (countNotationAxis1 * countNotationAxis0);
 
                         //Search correct value with Cell Ordinal
-                        System.Xml.XmlNode valueNode = xDoc.SelectSingleNode("//x:CellData/x:Cell[@CellOrdinal='" + cellOridnal + "']/x:Value", mgr);
+                        System.Xml.XmlNode valueNode = xDoc.SelectSingleNode("//x:CellData/x:Cell[@CellOrdinal='" + cellOrdinal + "']/x:Value", mgr);
 
                         // Create a data point
                         double dataPointValue = 0;
@@ -707,7 +706,7 @@ namespace App.CubeExplorer
                         }
 
 
-                        column.AddDataPoint(new NDataPoint(dataPointValue));
+                        lineSeries.AddDataPoint(new NDataPoint(dataPointValue));
 
                     }
                 }
@@ -717,7 +716,7 @@ namespace App.CubeExplorer
             {
             }
 
-            return testChartControl;
+            return chartControl;
         }
 
 

@@ -2269,23 +2269,23 @@ namespace Evnono.Web
 						ChartRenderer.ChartShowBy chartShowBy =
 							command[5] == "Columns" ? ChartRenderer.ChartShowBy.Columns :
 							ChartRenderer.ChartShowBy.Rows;
-						string chartShowMember = command[6];
-						int chartShowMemberOffset = int.Parse(command[7]);
-						int selectedCellIndex = int.Parse(command[8]);
+						string chartSubType = command[6];
+						int threeDAngle = int.Parse(command[7]);
+						int threeDElevation = int.Parse(command[8]);
 
 						// Render the query
-						ChartRenderer oc = new ChartRenderer(this);
+						ChartRenderer chartRenderer = new ChartRenderer(this);
 						this._ctlChart = 
-							oc.RenderFromCube(query,
+							chartRenderer.RenderFromCube(query,
 							currentConnectionString, chartType, chartWidth, chartHeight, 
-							this.MaxChartMembers, chartShowBy, chartShowMember, 
-							chartShowMemberOffset, selectedCellIndex);
+							this.MaxChartMembers, chartShowBy, chartSubType, 
+							threeDAngle, threeDElevation);
 
 						using(MemoryStream ms = new MemoryStream())
 						{
 							StreamWriter sw = new StreamWriter(ms);
-							HtmlTextWriter hwt = new HtmlTextWriter(sw);
-							this._ctlChart.RenderControl(hwt);
+							HtmlTextWriter htmlWriter = new HtmlTextWriter(sw);
+							this._ctlChart.RenderControl(htmlWriter);
 							System.Text.Encoding encoding = sw.Encoding;
 							sw.Flush();
 							_callbackResult = encoding.GetString(ms.ToArray());
