@@ -179,7 +179,7 @@ namespace App.CubeExplorer
             return hash;
         }
 
-        public string GetCubeKpisJson(BIViewer bu, string cube_name, MDXFilterCollection filters)
+        public string GetCubeKpisJson(BIViewer viewer, string cube_name, MDXFilterCollection filters)
         {
             string mdxdata = String.Empty;
             
@@ -194,7 +194,7 @@ namespace App.CubeExplorer
                     CubeDef cube = cn.Cubes.Find(cube_name);
                     if (cube != null)
                     {
-                        kpisArray = KpisToJson(bu, cube.Kpis, filters);
+                        kpisArray = KpisToJson(viewer, cube.Kpis, filters);
                     }
                     cn.Close(false);
                 }
@@ -437,9 +437,9 @@ namespace App.CubeExplorer
 
         public string MeasuresToJson(MeasureCollection measures)
         {
-            string xml_str = String.Empty;
+            string json = String.Empty;
             
-            xml_str += "{measures:[";
+            json += "{measures:[";
             foreach (Measure m in measures)
             {
                 string caption = m.Caption;
@@ -454,18 +454,18 @@ namespace App.CubeExplorer
                 desc = desc.Replace(@"\", @"\\");
                 desc = desc.Replace("\"", @"\""");
 
-                xml_str += "{measure:{UniqueName:\"" + uname + "\",Caption:\"" + caption + "\",Description:\"" + desc + "\"}},";
+                json += "{measure:{UniqueName:\"" + uname + "\",Caption:\"" + caption + "\",Description:\"" + desc + "\"}},";
             }
-            xml_str = xml_str.TrimEnd(",".ToCharArray());
-            xml_str += "]}";
+            json = json.TrimEnd(",".ToCharArray());
+            json += "]}";
 
-            return xml_str;
+            return json;
         }
         public string DimensionsToJson(DimensionCollection dimensions)
         {
-            string xml_str = String.Empty;
+            string json = String.Empty;
 
-            xml_str += "{dimensions:[";
+            json += "{dimensions:[";
             foreach (Dimension d in dimensions)
             {
                 // filter measures
@@ -486,12 +486,12 @@ namespace App.CubeExplorer
                 desc = desc.Replace(@"\", @"\\");
                 desc = desc.Replace("\"", @"\""");
 
-                xml_str += "{dimension:{UniqueName:\"" + uname + "\",Caption:\"" + caption + "\",Description:\"" + desc + "\"," + HierarchiesToJson(d.Hierarchies) + "}},";
+                json += "{dimension:{UniqueName:\"" + uname + "\",Caption:\"" + caption + "\",Description:\"" + desc + "\"," + HierarchiesToJson(d.Hierarchies) + "}},";
             }
-            xml_str = xml_str.TrimEnd(",".ToCharArray());
-            xml_str += "]}";
+            json = json.TrimEnd(",".ToCharArray());
+            json += "]}";
 
-            return xml_str;
+            return json;
         }
         public string HierarchiesToJson(HierarchyCollection hierarchies)
         {
@@ -532,11 +532,11 @@ namespace App.CubeExplorer
             return sb.ToString();
         }
 
-        public string KpisToJson(BIViewer bu, KpiCollection kpis, MDXFilterCollection filters)
+        public string KpisToJson(BIViewer viewer, KpiCollection kpis, MDXFilterCollection filters)
         {
-            string xml_str = String.Empty;
+            string json = String.Empty;
             
-            xml_str += "{kpis:[";
+            json += "{kpis:[";
             foreach (Kpi k in kpis)
             {
                 string caption = k.Caption;
@@ -562,15 +562,15 @@ namespace App.CubeExplorer
                 // get status and trend values from server
                 KpiCalculator kpiInfo = GetKpiValues(k, filters);
                 
-                string sImageUrl = kpiInfo.GetStatusImageUrl(bu, scaption);
-                string tImageUrl = kpiInfo.GetTrendImageUrl(bu, tcaption);
+                string sImageUrl = kpiInfo.GetStatusImageUrl(viewer, scaption);
+                string tImageUrl = kpiInfo.GetTrendImageUrl(viewer, tcaption);
 
-                xml_str += "{kpi:{Name:\"" + name + "\",Value:\"" + kpiInfo.KpiValueFormatted + "\",Goal:\"" + kpiInfo.KpiGoalFormatted + "\",Caption:\"" + caption + "\",Description:\"" + desc + "\",StatusImageUrl:\"" + sImageUrl + "\",TrendImageUrl:\"" + tImageUrl + "\",Status:\"" + kpiInfo.KpiStatus + "\",Trend:\"" + kpiInfo.KpiTrend + "\"}},";
+                json += "{kpi:{Name:\"" + name + "\",Value:\"" + kpiInfo.KpiValueFormatted + "\",Goal:\"" + kpiInfo.KpiGoalFormatted + "\",Caption:\"" + caption + "\",Description:\"" + desc + "\",StatusImageUrl:\"" + sImageUrl + "\",TrendImageUrl:\"" + tImageUrl + "\",Status:\"" + kpiInfo.KpiStatus + "\",Trend:\"" + kpiInfo.KpiTrend + "\"}},";
             }
-            xml_str = xml_str.TrimEnd(",".ToCharArray());
-            xml_str += "]}";
+            json = json.TrimEnd(",".ToCharArray());
+            json += "]}";
 
-            return xml_str;
+            return json;
         }
 
         public void Dispose()

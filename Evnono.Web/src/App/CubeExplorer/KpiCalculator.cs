@@ -15,11 +15,11 @@ namespace App.CubeExplorer
         private class KpiImageInfo
         {
             public string ImageName;
-            public int FrameCount;
-            public KpiImageInfo(string fileName, int LastFileNumber)
+            public int LastFrame;
+            public KpiImageInfo(string imageName, int lastFrame)
             {
-                ImageName = fileName;
-                this.FrameCount = LastFileNumber;
+                ImageName = imageName;
+                this.LastFrame = lastFrame;
             }
         }
         #endregion
@@ -44,30 +44,30 @@ namespace App.CubeExplorer
             CreateTypeLookupTable();
         }
 
-        public string GetStatusImageUrl(Evnono.Web.BIViewer bivCtrl, string KpiType)
+        public string GetStatusImageUrl(Evnono.Web.BIViewer viewer, string KpiType)
         {
-            return GetStatusImageUrl(bivCtrl, KpiType, _KpiStatus);
+            return GetStatusImageUrl(viewer, KpiType, _KpiStatus);
         }
-        public string GetTrendImageUrl(Evnono.Web.BIViewer bivCtrl, string KpiType)
+        public string GetTrendImageUrl(Evnono.Web.BIViewer viewer, string KpiType)
         {
-            return GetStatusImageUrl(bivCtrl, KpiType, _KpiTrend);
+            return GetStatusImageUrl(viewer, KpiType, _KpiTrend);
         }
-        private string GetStatusImageUrl(Evnono.Web.BIViewer bivCtrl, string KpiType, double kpiNumberValue)
+        private string GetStatusImageUrl(Evnono.Web.BIViewer viewer, string KpiType, double kpiNumberValue)
         {
-            KpiImageInfo kpiType = (KpiImageInfo)KpiTypeTable[KpiType];
-            if (kpiType == null)
+            KpiImageInfo imageInfo = (KpiImageInfo)KpiTypeTable[KpiType];
+            if (imageInfo == null)
             {
                 // A graphic with no images of its own gets none.
                 return String.Empty;
             }
 
-            int i = (int) Math.Round(kpiType.FrameCount * (kpiNumberValue + 1) / 2);
+            int i = (int) Math.Round(imageInfo.LastFrame * (kpiNumberValue + 1) / 2);
             if (i < 0)
                 i = 0;
-            else if (i > kpiType.FrameCount)
-                i = kpiType.FrameCount;
+            else if (i > imageInfo.LastFrame)
+                i = imageInfo.LastFrame;
 
-            return bivCtrl.GetImageUrl("KPI." + kpiType.ImageName + i + ".gif");
+            return viewer.GetImageUrl("KPI." + imageInfo.ImageName + i + ".gif");
         }
         private void CreateTypeLookupTable()
         {
