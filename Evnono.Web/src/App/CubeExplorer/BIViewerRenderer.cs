@@ -40,7 +40,7 @@ namespace App.CubeExplorer
                 {
                     string commandText = commandTextBuilder.BuildQuery();
                     
-                    using (AdomdCommand csc = new AdomdCommand(commandText, conn))
+                    using (AdomdCommand command = new AdomdCommand(commandText, conn))
                     {
 
                         adapter = new AdomdDataAdapter(commandText, conn);
@@ -117,7 +117,7 @@ namespace App.CubeExplorer
         internal string RenderQuery( QueryBuilder commandTextBuilder, bool includeHeadTags, bool includeCellDetail )
         {
 
-            StringBuilder sbres = new StringBuilder();
+            StringBuilder result = new StringBuilder();
 
             try
             {
@@ -139,26 +139,26 @@ namespace App.CubeExplorer
                 {
                     string commandText = commandTextBuilder.BuildQuery();
 
-                    using (AdomdCommand csc = new AdomdCommand(commandText, conn))
+                    using (AdomdCommand command = new AdomdCommand(commandText, conn))
                     {
 
                         DateTime dtstart = DateTime.Now;
 
-                        reader = csc.ExecuteXmlReader();
+                        reader = command.ExecuteXmlReader();
 
                         queryTime = DateTime.Now - dtstart;
     
                         DateTime dtrender = DateTime.Now;
 
                         using (reader)
-                            sbres.Append(TransformToHtml(reader, includeHeadTags, includeCellDetail));
+                            result.Append(TransformToHtml(reader, includeHeadTags, includeCellDetail));
 
                         renderTime = DateTime.Now - dtrender;
 
                         if (this._viewerControl.ShowQueryTimings && !includeHeadTags)
                         {
-                            sbres.Append(string.Format(queryTimer, queryTime.Value.Minutes, queryTime.Value.Seconds, queryTime.Value.Milliseconds));
-                            sbres.Append(string.Format(renderTimer, renderTime.Value.Minutes, renderTime.Value.Seconds, renderTime.Value.Milliseconds));
+                            result.Append(string.Format(queryTimer, queryTime.Value.Minutes, queryTime.Value.Seconds, queryTime.Value.Milliseconds));
+                            result.Append(string.Format(renderTimer, renderTime.Value.Minutes, renderTime.Value.Seconds, renderTime.Value.Milliseconds));
                         }
 
                     }
@@ -171,7 +171,7 @@ namespace App.CubeExplorer
                 return this._viewerControl.BuildExceptionDetails( ex );
             }
 
-            return sbres.ToString();
+            return result.ToString();
             
         }
 
@@ -231,7 +231,7 @@ namespace App.CubeExplorer
                 finally
                 {
                     // ensure that writer is disposed of if something unexpected occurs
-                    if (writer != null) ((IDisposable)writer).Dispose();
+                    if (writer != null) writer.Dispose();
                 }
                 
                 mystream.Close();
@@ -247,7 +247,7 @@ namespace App.CubeExplorer
             }
         }
 
-        internal Siberix.Report.Report RenderReport( QueryBuilder commandTextBuilder, bool includeCellDetail, string reportName )
+        internal Siberix.Report.Report RenderReport( QueryBuilder commandTextBuilder, bool includeCellDetail, string connectionString )
         {
             Siberix.Report.Report rpt = new Siberix.Report.Report();
             try
@@ -256,9 +256,9 @@ namespace App.CubeExplorer
 
                 res = res.Replace( "&nbsp;", string.Empty );
 
-                string rptheader = ApplyPdfTransform(res);
+                string reportXml = ApplyPdfTransform(res);
 
-                StringReader sreader = new StringReader(rptheader);
+                StringReader sreader = new StringReader(reportXml);
                 rpt.Load(sreader);
             }
             catch (Exception)

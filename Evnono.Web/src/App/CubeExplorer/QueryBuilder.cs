@@ -476,8 +476,7 @@ namespace App.CubeExplorer
 
             using (AdomdConnection adomdConn = _parent.OlapHelper.OpenConnection())
             {
-                string queryString = query;
-                AdomdCommand cmd = new AdomdCommand(queryString, adomdConn);
+                AdomdCommand cmd = new AdomdCommand(query, adomdConn);
                 CellSet cellSet = cmd.ExecuteCellSet();
                 dt = ConvertCellSet(cellSet);
 
@@ -556,7 +555,7 @@ namespace App.CubeExplorer
 
             //This is done a few times for defining columns
             dc = new DataColumn("Column" + (c++).ToString(CultureInfo.InvariantCulture));
-            dc.Caption = String.Format(CultureInfo.InvariantCulture, "&nbsp;");
+            dc.Caption = "&nbsp;";
             dt.Columns.Add(dc);
 
             // A third axis (the measures, when both other axes hold hierarchies) repeats the columns for each of its positions.
