@@ -35,8 +35,8 @@ namespace App.CubeExplorer
             {
                 for (int i = 0; i < nodes.Count; i++)
                 {
-                    AxisDimension curFilter = new AxisDimension(Owner, nodes[i]);
-                    this.List.Add(curFilter);
+                    AxisDimension axis = new AxisDimension(Owner, nodes[i]);
+                    this.List.Add(axis);
                 }
                 retCode = true;
             }

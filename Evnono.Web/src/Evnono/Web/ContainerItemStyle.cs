@@ -128,12 +128,12 @@ namespace Evnono.Web
             if (s != null)
             {
                 base.CopyFrom(s);
-                ContainerItemStyle myStyle = s as ContainerItemStyle;
-                if (myStyle != null)
+                ContainerItemStyle source = s as ContainerItemStyle;
+                if (source != null)
                 {
-                    if (!myStyle.IsEmpty || myStyle.HasViewStateKey("Padding"))
+                    if (!source.IsEmpty || source.HasViewStateKey("Padding"))
                     {
-                        if (myStyle.HasViewStateKey("Padding")) this.Padding = myStyle.Padding;
+                        if (source.HasViewStateKey("Padding")) this.Padding = source.Padding;
                     }
                 }
 

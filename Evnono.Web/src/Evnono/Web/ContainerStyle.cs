@@ -191,18 +191,18 @@ namespace Evnono.Web
             if (s != null)
             {
                 base.CopyFrom(s);
-                ContainerStyle who = s as ContainerStyle;
+                ContainerStyle source = s as ContainerStyle;
                 // Padding is copied only when the source holds its own entry, so a default
                 // Unit.Empty never overwrites a value already set here.
-                if (who != null && !who.IsEmpty && who.HasViewState("Padding"))
-                    Padding = who.Padding;
+                if (source != null && !source.IsEmpty && source.HasViewState("Padding"))
+                    Padding = source.Padding;
 
             }
         }
 
-        internal bool HasViewState(string val)
+        internal bool HasViewState(string propertyName)
         {
-            return val != null && ViewState[val] != null;
+            return propertyName != null && ViewState[propertyName] != null;
         }
 
         // Summary:

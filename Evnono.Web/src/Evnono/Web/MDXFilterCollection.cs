@@ -28,7 +28,7 @@ namespace Evnono.Web
         }
 
         /// <summary>
-        /// Constructter with reference to the Parent.
+        /// Constructor with reference to the Parent.
         /// </summary>
         /// <param name="owner"></param>
         internal MDXFilterCollection(App.CubeExplorer.QueryBuilder owner)
@@ -39,7 +39,7 @@ namespace Evnono.Web
 
         #region Methods
         /// <summary>
-        /// Loads all the Filers from an Xml Nodelist.
+        /// Loads all the Filters from an Xml Nodelist.
         /// </summary>
         internal bool LoadNodes(System.Xml.XmlNodeList nodes)
         {
@@ -63,7 +63,7 @@ namespace Evnono.Web
             return retCode;
         }
         /// <summary>
-        /// Loads all the Filers an xml string.
+        /// Loads all the Filters from an xml string.
         /// </summary>
         internal bool AddFilter(string filterXml)
         {

@@ -38,17 +38,17 @@ namespace Evnono.Web.Design
                 {
                     list.Click += new System.EventHandler(List_Click);
 
-                    IWebApplication iwa = (IWebApplication)provider.GetService(typeof(IWebApplication));
-                    if (iwa != null)
+                    IWebApplication webApplication = (IWebApplication)provider.GetService(typeof(IWebApplication));
+                    if (webApplication != null)
                     {
-                        System.Configuration.Configuration config = iwa.OpenWebConfiguration(true);
+                        System.Configuration.Configuration config = webApplication.OpenWebConfiguration(true);
                         if ((config.ConnectionStrings != null) && (config.ConnectionStrings.ConnectionStrings != null))
                         {
-                            foreach (ConnectionStringSettings css in config.ConnectionStrings.ConnectionStrings)
+                            foreach (ConnectionStringSettings setting in config.ConnectionStrings.ConnectionStrings)
                             {
-                                if (css.Name != "LocalSqlServer")
+                                if (setting.Name != "LocalSqlServer")
                                 {
-                                    list.Items.Add(css.Name);
+                                    list.Items.Add(setting.Name);
                                 }
                             }
                         }
@@ -79,7 +79,7 @@ namespace Evnono.Web.Design
             }
         }
 
-        protected void List_Click(object pSender, System.EventArgs pArgs)
+        protected void List_Click(object sender, System.EventArgs e)
         {
             _editorService.CloseDropDown();
         }
